@@ -1,0 +1,32 @@
+namespace ZaldeNix
+{
+    public static class NahimicSettingsControl
+    {
+        static private NahimicSettingsControlLib.NSControl _s_NahimicSettings = null;
+        static private NahimicSettingsObserverHandler _s_NahimicSettingsObserverHandler = null;
+
+        static public NahimicSettingsControlLib.NSControl s_NahimicSettings
+        {
+            get
+            {
+                if (_s_NahimicSettings == null)
+                {
+                    _s_NahimicSettings = new NahimicSettingsControlLib.NSControlClass();
+                }
+                return _s_NahimicSettings;
+            }
+        }
+
+        static public NahimicSettingsObserverHandler s_NahimicSettingsObserverHandler
+        {
+            get
+            {
+                if (_s_NahimicSettingsObserverHandler == null)
+                {
+                    _s_NahimicSettingsObserverHandler = new NahimicSettingsObserverHandler();
+                }
+                return _s_NahimicSettingsObserverHandler;
+            }
+        }
+    }
+}
