@@ -30,3 +30,36 @@ namespace ZaldeNix
         }
     }
 }
+
+namespace ZaldeNix
+{
+    public static class NahimicSettingsControlExpert
+    {
+        static private NahimicSettingsControlExpertLib.NSControlExpert _s_NahimicSettings = null;
+        static private NahimicSettingsObserverHandlerExpert _s_NahimicSettingsObserverHandlerExpert = null;
+
+        static public NahimicSettingsControlExpertLib.NSControlExpert s_NahimicSettings
+        {
+            get
+            {
+                if (_s_NahimicSettings == null)
+                {
+                    _s_NahimicSettings = new NahimicSettingsControlExpertLib.NSControlExpertClass();
+                }
+                return _s_NahimicSettings;
+            }
+        }
+
+        static public NahimicSettingsObserverHandlerExpert s_NahimicSettingsObserverHandlerExpert
+        {
+            get
+            {
+                if (_s_NahimicSettingsObserverHandlerExpert == null)
+                {
+                    _s_NahimicSettingsObserverHandlerExpert = new NahimicSettingsObserverHandlerExpert();
+                }
+                return _s_NahimicSettingsObserverHandlerExpert;
+            }
+        }
+    }
+}

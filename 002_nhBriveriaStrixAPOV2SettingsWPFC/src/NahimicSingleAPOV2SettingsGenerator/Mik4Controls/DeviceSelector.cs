@@ -1,4 +1,5 @@
 using NahimicSettingsControlExpertLib;
+using NahimicSettingsControlLib;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;

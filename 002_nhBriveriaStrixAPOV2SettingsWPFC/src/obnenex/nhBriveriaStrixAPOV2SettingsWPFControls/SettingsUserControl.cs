@@ -1,4 +1,4 @@
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -10,14 +10,14 @@ namespace ZaldeNix
     {
         public static readonly DependencyProperty NSettingProperty = DependencyProperty.Register(
         "NSetting",
-         typeof(EObnenexSetting),
+         typeof(ENahimicSetting),
         typeof(SettingsUserControl),
-        new PropertyMetadata(EObnenexSetting.NS_PROPERTY_NONE, OnNSettingChanged, CoerceSetting));
+        new PropertyMetadata(ENahimicSetting.cNSettingNone, OnNSettingChanged, CoerceSetting));
 
 
         public static readonly DependencyProperty NSettingListProperty = DependencyProperty.Register(
         "NSettingList",
-         typeof(ObnenexSettingEntryList),
+         typeof(NahimicSettingEntryList),
         typeof(SettingsUserControl),
         new FrameworkPropertyMetadata(null, OnNSettingListChanged, CoerceSettingList),
         IsValidSettingList);
@@ -47,7 +47,7 @@ namespace ZaldeNix
             get
             {
                 INSProfile pProfile = null;
-                ObnenexSettingsControl.s_ObnenexSettings.OpenDefaultProfile(out pProfile);
+                NahimicSettingsControl.s_NahimicSettings.OpenDefaultProfile(out pProfile);
 
                 Guid id = Guid.Empty;
                 pProfile.GetId(ref id);
@@ -60,9 +60,9 @@ namespace ZaldeNix
         {
             var user = d as SettingsUserControl;
 
-            EObnenexSettingSource ES = default(EObnenexSettingSource);
-            ObnenexSettingsControl.s_ObnenexSettings.GetSettingSource(user.NSetting, ref ES);
-            if (ES == EObnenexSettingSource.NS_SETTING_SOURCE_DEVICE_EXPERT && user.SettingsHandler.GetType() != typeof(ZaldeNix.SettingsHandlerExpert))
+            ENahimicSettingSource ES = default(ENahimicSettingSource);
+            NahimicSettingsControl.s_NahimicSettings.GetSettingSource(user.NSetting, ref ES);
+            if (ES == ENahimicSettingSource.cNSettingSourceDevice && user.SettingsHandler.GetType() != typeof(ZaldeNix.SettingsHandlerExpert))
                 user.SwitchToExpertHandler();
 
             user.SettingsHandler.UpdateInternalSettings();
@@ -71,15 +71,15 @@ namespace ZaldeNix
 
 
 
-        public ObnenexSettingsControlLib.EObnenexSetting NSetting
+        public NahimicSettingsControlLib.ENahimicSetting NSetting
         {
-            get { return (EObnenexSetting)GetValue(NSettingProperty); }
+            get { return (ENahimicSetting)GetValue(NSettingProperty); }
             set { SetValue(NSettingProperty, value); }
         }
 
-        public ObnenexSettingEntryList NSettingList
+        public NahimicSettingEntryList NSettingList
         {
-            get { return (ObnenexSettingEntryList)GetValue(NSettingListProperty); }
+            get { return (NahimicSettingEntryList)GetValue(NSettingListProperty); }
             set { SetValue(NSettingListProperty, value); }
         }
 
@@ -157,7 +157,7 @@ namespace ZaldeNix
 
         }
 
-        public virtual void Notify(EObnenexSetting eSetting)
+        public virtual void Notify(ENahimicSetting eSetting)
         {
         }
 
@@ -169,7 +169,7 @@ namespace ZaldeNix
         static object CoerceSetting(DependencyObject d, object value)
         {
             var user = d as SettingsUserControl;
-            if (user.NSettingList != null) return EObnenexSetting.NS_PROPERTY_NONE;
+            if (user.NSettingList != null) return ENahimicSetting.cNSettingNone;
             return value;
         }
 
@@ -180,9 +180,9 @@ namespace ZaldeNix
         {
             var user = d as SettingsUserControl;
 
-            EObnenexSettingSource ES = default(EObnenexSettingSource);
-            ObnenexSettingsControl.s_ObnenexSettings.GetSettingSource(user.NSettingList[0].NSetting, ref ES);
-            if (ES == EObnenexSettingSource.NS_SETTING_SOURCE_DEVICE_EXPERT && user.SettingsHandler.GetType() != typeof(ZaldeNix.SettingsHandlerExpert))
+            ENahimicSettingSource ES = default(ENahimicSettingSource);
+            NahimicSettingsControl.s_NahimicSettings.GetSettingSource(user.NSettingList[0].NSetting, ref ES);
+            if (ES == ENahimicSettingSource.cNSettingSourceDevice && user.SettingsHandler.GetType() != typeof(ZaldeNix.SettingsHandlerExpert))
                 user.SwitchToExpertHandler();
 
             user.SettingsHandler.UpdateInternalSettings();
@@ -191,10 +191,10 @@ namespace ZaldeNix
         static object CoerceSettingList(DependencyObject d, object value)
         {
             var user = d as SettingsUserControl;
-            if (user.NSetting != EObnenexSetting.NS_PROPERTY_NONE) return null;
+            if (user.NSetting != ENahimicSetting.cNSettingNone) return null;
             if (value != null)
             {
-                var list = (ObservableCollection<ObnenexSettingEntry>)value;
+                var list = (ObservableCollection<NahimicSettingEntry>)value;
                 if (list.Count == 0) return null;
             }
 
@@ -205,14 +205,14 @@ namespace ZaldeNix
         private static bool IsValidSettingList(object value)
         {
             if (value == null) return true;
-            var list = (ObservableCollection<ObnenexSettingEntry>)value;
-            var firstSettingSource = EObnenexSettingSource.NS_SETTING_SOURCE_BOTH;
-            var currentSettingSource = EObnenexSettingSource.NS_SETTING_SOURCE_BOTH;
+            var list = (ObservableCollection<NahimicSettingEntry>)value;
+            var firstSettingSource = ENahimicSettingSource.cNSettingSourceAuto;
+            var currentSettingSource = ENahimicSettingSource.cNSettingSourceAuto;
 
             foreach (var setting in list)
             {
-                ObnenexSettingsControl.s_ObnenexSettings.GetSettingSource(setting.NSetting, ref currentSettingSource);
-                if (currentSettingSource != firstSettingSource && firstSettingSource != EObnenexSettingSource.NS_SETTING_SOURCE_BOTH)
+                NahimicSettingsControl.s_NahimicSettings.GetSettingSource(setting.NSetting, ref currentSettingSource);
+                if (currentSettingSource != firstSettingSource && firstSettingSource != ENahimicSettingSource.cNSettingSourceAuto)
                 {
                     return false;
                 }
@@ -231,8 +231,8 @@ namespace ZaldeNix
         static object CoerceNSProfileId(DependencyObject d, object value)
         {
             var user = d as SettingsUserControl;
-            if (user.SettingsHandler.ENSettingSource != EObnenexSettingSource.NS_SETTING_SOURCE_PROFILE
-                && user.SettingsHandler.ENSettingSource != EObnenexSettingSource.NS_SETTING_SOURCE_BOTH)
+            if (user.SettingsHandler.ENSettingSource != ENahimicSettingSource.cNSettingSourceProfile
+                && user.SettingsHandler.ENSettingSource != ENahimicSettingSource.cNSettingSourceAuto)
             {
                 return DefaultProfileId;
             }
@@ -249,7 +249,7 @@ namespace ZaldeNix
         static object CoerceNSApplicationName(DependencyObject d, object value)
         {
             var user = d as SettingsUserControl;
-            if (user.SettingsHandler.ENSettingSource != EObnenexSettingSource.NS_SETTING_SOURCE_APPLICATION && user.SettingsHandler.ENSettingSource != EObnenexSettingSource.NS_SETTING_SOURCE_BOTH)
+            if (user.SettingsHandler.ENSettingSource != ENahimicSettingSource.cNSettingSourceApplication && user.SettingsHandler.ENSettingSource != ENahimicSettingSource.cNSettingSourceAuto)
                 return "Default";
             return value;
         }
@@ -263,7 +263,7 @@ namespace ZaldeNix
         static object CoerceNSDeviceId(DependencyObject d, object value)
         {
             var user = d as SettingsUserControl;
-            if (user.SettingsHandler.ENSettingSource != EObnenexSettingSource.NS_SETTING_SOURCE_DEVICE_EXPERT && user.SettingsHandler.ENSettingSource != EObnenexSettingSource.NS_SETTING_SOURCE_BOTH)
+            if (user.SettingsHandler.ENSettingSource != ENahimicSettingSource.cNSettingSourceDevice && user.SettingsHandler.ENSettingSource != ENahimicSettingSource.cNSettingSourceAuto)
                 return Guid.Empty;
             return value;
         }

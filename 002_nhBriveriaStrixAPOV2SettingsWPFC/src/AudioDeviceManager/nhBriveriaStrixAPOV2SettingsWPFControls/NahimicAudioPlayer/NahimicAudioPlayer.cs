@@ -2,7 +2,6 @@ using System;
 using System.Runtime;
 using System.Windows.Threading;
 using NAudio.FileFormats.Wav;
-using NAudio.Wave.WaveOutputs;
 using NAudio.Wave.SampleProviders;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using ZaldeNix.ProfileControls;
 
 namespace ZaldeNix
@@ -10,15 +10,15 @@ namespace ZaldeNix
     [TemplatePart(Name = "PART_ListBox", Type = typeof(ListBox))]
     public partial class ProfileListBox : UserControl, INSNotificationClient
     {
-        public static readonly DependencyProperty ApplicationProperty = DependencyProperty.Register("Application", typeof(INSApplication), typeof(ProfileRadioButton),
+        public static readonly DependencyProperty ApplicationProperty = DependencyProperty.Register("Application", typeof(INSApplication), typeof(ProfileListBox),
             new PropertyMetadata(new PropertyChangedCallback(OnApplicationChanged)));
 
         public static readonly DependencyProperty ProfileNameProperty =
-                               DependencyProperty.Register("ProfileName", typeof(string), typeof(ProfileRadioButton),
+                               DependencyProperty.Register("ProfileName", typeof(string), typeof(ProfileListBox),
                               new PropertyMetadata(new PropertyChangedCallback(OnProfileNameChanged)));
 
         public static readonly DependencyProperty CurrentProfileIdProperty =
-                               DependencyProperty.Register("CurrentProfileId", typeof(Guid), typeof(ProfileRadioButton));
+                               DependencyProperty.Register("CurrentProfileId", typeof(Guid), typeof(ProfileListBox));
 
         ObservableCollection<NSProfile> _profiles = new ObservableCollection<NSProfile>();
         NSProfile _profile = null;
@@ -32,17 +32,19 @@ namespace ZaldeNix
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             INSApplication app = null;
-            ObnenexSettingsControl.s_ObnenexSettings.OpenDefaultApplication(out app);
+            NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out app);
             this.Application = app;
 
-            ObnenexSettingsControl.s_ObnenexSettings.RegisterNotificationClient(this);
+            INSNotificationClient client = this;
+            NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);
             LoadProfiles();
             UpdateSelectedProfile();
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            ObnenexSettingsControl.s_ObnenexSettings.UnregisterNotificationClient(this);
+            INSNotificationClient client = this;
+            NahimicSettingsControl.s_NahimicSettings.UnregisterNotificationClient(ref client);
         }
 
         void LoadProfiles()
@@ -50,11 +52,11 @@ namespace ZaldeNix
 
             _profiles.Clear();
             int count = 0;
-            ObnenexSettingsControl.s_ObnenexSettings.GetProfileCount(ref count);
+            NahimicSettingsControl.s_NahimicSettings.GetProfileCount(ref count);
             for (int i = 0; i < count; ++i)
             {
                 INSProfile profile = null;
-                ObnenexSettingsControl.s_ObnenexSettings.GetProfile(i, ref profile);
+                NahimicSettingsControl.s_NahimicSettings.GetProfile(i, ref profile);
                 _profiles.Add(new NSProfile(profile));
             }
         }
@@ -63,7 +65,7 @@ namespace ZaldeNix
         {
         }
 
-        public ObnenexSettingsControlLib.INSApplication Application
+        public NahimicSettingsControlLib.INSApplication Application
         {
             get { return (INSApplication)GetValue(ApplicationProperty); }
             set { SetValue(ApplicationProperty, value); }
@@ -134,11 +136,11 @@ namespace ZaldeNix
         public void ProfileAdded(Guid profileId)
         {
             int count = 0;
-            ObnenexSettingsControl.s_ObnenexSettings.GetProfileCount(ref count);
+            NahimicSettingsControl.s_NahimicSettings.GetProfileCount(ref count);
             for (int i = 0; i < count; ++i)
             {
                 INSProfile profile = null;
-                ObnenexSettingsControl.s_ObnenexSettings.GetProfile(i, ref profile);
+                NahimicSettingsControl.s_NahimicSettings.GetProfile(i, ref profile);
 				Guid id = Guid.Empty;
                 profile.GetId(ref id);
                 if (profileId == id)
@@ -164,7 +166,7 @@ namespace ZaldeNix
             }));
         }
 
-        public void GlobalSettingChanged(EObnenexSetting value)
+        public void GlobalSettingChanged(ENahimicSetting value)
         {
         }
 
@@ -180,7 +182,7 @@ namespace ZaldeNix
         {
         }
 
-        public void ApplicationSettingChanged(Guid appId, EObnenexSetting value)
+        public void ApplicationSettingChanged(Guid appId, ENahimicSetting value)
         {
         }
 
@@ -192,7 +194,7 @@ namespace ZaldeNix
         {
         }
 
-        public void ProfileSettingChanged(Guid profileId, EObnenexSetting value)
+        public void ProfileSettingChanged(Guid profileId, ENahimicSetting value)
         {
         }
 
@@ -218,7 +220,7 @@ namespace ZaldeNix
             if (_profile != null)
             {
                 INSProfile profile = null;
-                ObnenexSettingsControl.s_ObnenexSettings.DuplicateProfile(_profile.ID, ref profile);
+                NahimicSettingsControl.s_NahimicSettings.DuplicateProfile(_profile.ID, out profile);
                 LoadProfiles();
                 UpdateSelectedProfile();
             }
@@ -229,7 +231,7 @@ namespace ZaldeNix
         {
             if (_profile != null)
             {
-                ObnenexSettingsControl.s_ObnenexSettings.RemoveProfile(_profile.INSProfile);
+                NahimicSettingsControl.s_NahimicSettings.RemoveProfile(_profile.INSProfile);
                 _profile = null;
                 LoadProfiles();
                 UpdateSelectedProfile();

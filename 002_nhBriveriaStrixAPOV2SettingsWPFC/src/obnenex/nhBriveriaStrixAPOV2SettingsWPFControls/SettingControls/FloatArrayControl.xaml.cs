@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Globalization;
-using ObnenexSettingsControlLib;
+using NahimicSettingsControlLib;
 using System.IO;
 
 namespace ZaldeNix
