@@ -65,6 +65,25 @@ namespace NahimicSettingsControlLib
         MFX_VIS_CHANNEL_SUBWOOFER5_1,
         MFX_VIS_CHANNEL_RL5_1,
         MFX_VIS_CHANNEL_RR5_1,
+        // Sonic Studio's effects (profile), microphone effects and plug-ins (global): each a state and, where it has one, a level.
+        kEQState,
+        kBassBoostState,
+        kBassBoostLevel,
+        kVoiceClarityState,
+        kVoiceClarityLevel,
+        kCompressorState,
+        kCompressorLevel,
+        kVirtualSurroundState,
+        kUpmixState,
+        kReverbState,
+        kReverbLevel,
+        kNoiseGateState,
+        kNoiseGateLevel,
+        kPerfectVoiceState,
+        kPerfectVoiceLevel,
+        kMicENCState,
+        kMicBeamFormingState,
+        kSonicRadarState,
         // The reverb preset that NahimicSettingsReverbComboBox selects.
         ENS_LAST,
     }
@@ -481,7 +500,7 @@ namespace NahimicSettingsControlLib
             const ENahimicSettingSource profile = ENahimicSettingSource.cNSettingSourceProfile;
             Define(global, false, null, null, ENahimicSetting.kMicRealtimePreview, ENahimicSetting.NS_D_SPEAKER_VUMETER,
                 ENahimicSetting.ENS_GET_MANUAL_DEVICE_ID_ON_DISTRIBUTION_PROCESS_ID);
-            Define(global, 0.5f, 0f, 1f, ENahimicSetting.kSetting_SonicMapper_Bands_Displacement_Coefficient);
+            Define(global, 0.7f, 0.1f, 1.3f, ENahimicSetting.kSetting_SonicMapper_Bands_Displacement_Coefficient);
             Define(global, "", null, null, ENahimicSetting.ENS_SWITCH_MANUAL_DEVICE_ID_ON_PROCESS_ID);
             Define(profile, 0, 0, 7, ENahimicSetting.ENahimicAPI2_SoundTheaterReverb_ReverbPresetLabel, ENahimicSetting.ENS_LAST);
             Define(profile, false, null, null, s_eqPresets.Select(p => p.Flag).Concat(new[]
@@ -498,6 +517,16 @@ namespace NahimicSettingsControlLib
             {
                 Define(profile, angles[i], -180f, 180f, ENahimicSetting.NS_PARAM_ID_SA_SPEAKER_ANGLE_FL + i);
             }
+            Define(profile, false, null, null, ENahimicSetting.kEQState, ENahimicSetting.kBassBoostState, ENahimicSetting.kVoiceClarityState,
+                ENahimicSetting.kCompressorState, ENahimicSetting.kVirtualSurroundState, ENahimicSetting.kUpmixState, ENahimicSetting.kReverbState);
+            Define(global, false, null, null, ENahimicSetting.kNoiseGateState, ENahimicSetting.kPerfectVoiceState,
+                ENahimicSetting.kMicENCState, ENahimicSetting.kMicBeamFormingState, ENahimicSetting.kSonicRadarState);
+            // Bass boost in dB, noise gate threshold in dB, the others in percent.
+            Define(profile, 6f, 0f, 12f, ENahimicSetting.kBassBoostLevel);
+            Define(profile, 50f, 0f, 100f, ENahimicSetting.kVoiceClarityLevel, ENahimicSetting.kCompressorLevel);
+            Define(profile, 30f, 0f, 100f, ENahimicSetting.kReverbLevel);
+            Define(global, -50f, -80f, 0f, ENahimicSetting.kNoiseGateLevel);
+            Define(global, 50f, 0f, 100f, ENahimicSetting.kPerfectVoiceLevel);
 
             s_globalStore = new NSStore(global, (client, setting) => client.GlobalSettingChanged(setting));
             s_defaultProfile = new NSProfileImpl("Default");

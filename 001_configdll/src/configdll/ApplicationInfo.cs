@@ -624,7 +624,7 @@ namespace PellaRen
         public object ConvertBack(object value, Type targetType,
             object parameter, System.Globalization.CultureInfo culture)
         {
-            return ZaldeNix.UnsetValue;
+            return DependencyProperty.UnsetValue;
         }
     }
 
@@ -650,7 +650,7 @@ namespace PellaRen
         public object ConvertBack(object value, Type targetType,
             object parameter, System.Globalization.CultureInfo culture)
         {
-            return ZaldeNix.UnsetValue;
+            return DependencyProperty.UnsetValue;
         }
     }
 }

@@ -33,6 +33,14 @@ namespace PellaRen
             set { writeXmlData<bool>("ShowHelpWindowAtStartup", value); }
         }
 
+        /// <summary>
+        /// The product version
+        /// </summary>
+        public static string CurrentVersion
+        {
+            get { return ProductInfos.ProductAssemblyInfos.g_sAssemblyVersion; }
+        }
+
         #region private members
         private static T readXmlData<T>(string name, T defaultValue)
         {

@@ -178,6 +178,7 @@ namespace ZaldeNix
                     speaker.PreviewMouseMove += new MouseEventHandler(NSSpeaker_MouseMove);
                     speaker.ToolTip = s.NSSpkTooltip;
                     s.MMDeviceId = MMDeviceID;
+                    s.NSAudioFile = NahimicSettings3DSpeakersReal.TestSoundFile;
 
                     // default angle
                     float angle = 0;
@@ -208,6 +209,9 @@ namespace ZaldeNix
         // Update property speakers with MMDeviceID
         private void UpdateSpeakersMMdevice()
         {
+            // Before Loaded the speakers don't exist yet: Loaded hands them the id
+            if (NSSpeakers == null)
+                return;
             foreach (NSSpeaker s in NSSpeakers)
             {
                 s.MMDeviceId = MMDeviceID;

@@ -634,7 +634,7 @@ namespace AudioDeviceManager
 
             try
             {
-                IDeviceTopology deviceTopology = mmDevice.DeviceTopology;
+                IDeviceTopology deviceTopology = mmDevice.DeviceTopology as IDeviceTopology;
                 if (deviceTopology != null)
                 {
                     IConnector connector = null;

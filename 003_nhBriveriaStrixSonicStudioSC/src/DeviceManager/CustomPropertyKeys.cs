@@ -6,7 +6,7 @@ namespace AudioDeviceManager
 {
     public static class CustomPropertyKeys
     {
-        public static readonly Guid PKEY_AudioEngine_FilterName = new Guid(0x233164c8, 0x1b2c, 0x4c7d, 0xbc, 0x68, 0xb6, 0x71, 0x68, 0x7a, 0x25, 0x67);
+        public static readonly PropertyKey PKEY_AudioEngine_FilterName = new PropertyKey(new Guid(0x233164c8, 0x1b2c, 0x4c7d, 0xbc, 0x68, 0xb6, 0x71, 0x68, 0x7a, 0x25, 0x67), 1);
     
         // Key for nahimic form factor override
         public static readonly PropertyKey PKEY_NahimicFormFactor = new PropertyKey(

@@ -550,7 +550,26 @@ namespace UISonicStudioSC
 
       private void TutorialButton_Click(object sender, RoutedEventArgs e)
       {
+         // One step per area, each over where the area is laid out now
+         Tutorial.Steps.Clear();
+         AddTutorialStep(GetTutorialArea(RenderDeviceListBox), "Output devices: choose the output; right-click it for its options");
+         AddTutorialStep(GetTutorialArea(CaptureDeviceListBox), "Input devices: choose the input; right-click it for its options");
+         AddTutorialStep(GetTutorialArea(ProfileStackPanel), "Profiles: choose, add, delete, export, import or reset the profile of the effects");
+         AddTutorialStep(Rect.Union(GetTutorialArea(AudioEnhancementGrid), GetTutorialArea(TuningAndMicGrid)), "Effects: turn each on or off and set its level");
+         AddTutorialStep(GetTutorialArea(AdvancedPlugInStackPanel), "Plug-ins: Sonic Radar and the other advanced features");
          ShowPopupWin(Tutorial);
+      }
+
+      private Rect GetTutorialArea(FrameworkElement area)
+      {
+         return area.TransformToAncestor(MainGrid).TransformBounds(new Rect(area.RenderSize));
+      }
+
+      private void AddTutorialStep(Rect area, string text)
+      {
+         // The text below the area, or above it when there is no room below
+         double textTop = (area.Bottom + 40 <= MainGrid.ActualHeight) ? area.Bottom : area.Top - 40;
+         Tutorial.Steps.Add(new UITutorialStepInfo(area, text, new Rect(area.Left, textTop, 400, 40)));
       }
 
       private object previousPopup;
@@ -1080,6 +1099,9 @@ namespace UISonicStudioSC
 
                   Update3DNSControls();
                   UpdateChannelMixer();
+
+                  NahimicSettings3DSpeakersReal.MMDeviceID = audioDevice.ID;
+                  NahimicSettings3DSpeakersVirtual.MMDeviceID = audioDevice.ID;
                }
                catch { }
             }
@@ -1264,10 +1286,14 @@ namespace UISonicStudioSC
 
       private void SpeakerHeadphonePopUpSpeakerButton_Click(object sender, RoutedEventArgs e)
       {
+         SpeakerHeadphonePopUpMainBorder.Visibility = Visibility.Hidden;
+         SetOutputDevice(EAudioDeviceType.Speakers);
       }
 
       private void SpeakerHeadphonePopUpHeadphoneButton_Click(object sender, RoutedEventArgs e)
       {
+         SpeakerHeadphonePopUpMainBorder.Visibility = Visibility.Hidden;
+         SetOutputDevice(EAudioDeviceType.Headphones);
       }
 
       private void SetOutputDevice(EAudioDeviceType audiodevicetype)
@@ -1516,7 +1542,7 @@ namespace UISonicStudioSC
             {
                // Select the last imported profile
                INSApplication application = null;
-               nsControl.OpenDefaultApplication(ref application);
+               nsControl.OpenDefaultApplication(out application);
                INSProfile importedProfile;
                nsControl.OpenProfile(profileId, out importedProfile);
                application.SetProfile(importedProfile);
@@ -1646,7 +1672,7 @@ namespace UISonicStudioSC
       {
          ChannelConfig currentConfig = null;
 
-         List<int> channelsSupported = (_audioFormatEnumerator != null) ? _audioFormatEnumerator.GetChannelConfigs() : new List<int>();
+         List<int> channelsSupported = (_audioFormatEnumerator != null) ? _audioFormatEnumerator.GetChannelConfigs(null, null) : new List<int>();
 
          List<ChannelConfig> configs = new List<ChannelConfig>();
          ChannelConfig config;
@@ -1667,7 +1693,7 @@ namespace UISonicStudioSC
       private void UpdateSampleRateComboBox(AudioDevice device)
       {
          SampleRate currentSampleRate = null;
-         List<int> sampleRates = (_audioFormatEnumerator != null) ? _audioFormatEnumerator.GetSampleRates(device.MixerFormat.Channels) : new List<int>();
+         List<int> sampleRates = (_audioFormatEnumerator != null) ? _audioFormatEnumerator.GetSampleRates(device.MixerFormat.Channels, null) : new List<int>();
 
          List<SampleRate> allSampleRates = new List<SampleRate>();
          SampleRate sampleRate;

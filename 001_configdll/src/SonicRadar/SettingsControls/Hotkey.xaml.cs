@@ -320,7 +320,7 @@ namespace PellaRen
 
         void PART_ResetButton_Click(object sender, RoutedEventArgs e)
         {
-            ApplicationInfo defaultAppInfo = new ApplicationInfo(NSControlStore._nsCtrl);
+            ApplicationInfo defaultAppInfo = new ApplicationInfo(ZaldeNix.NahimicSettingsControl.s_NahimicSettings);
             switch (this.HotKeyAction)
             {
                 case ESMHotKeyAction.kShAc_ToggleDisplay:

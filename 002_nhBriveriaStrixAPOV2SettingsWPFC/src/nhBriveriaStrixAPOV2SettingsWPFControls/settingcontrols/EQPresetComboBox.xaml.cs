@@ -55,6 +55,8 @@ namespace ZaldeNix
                 new NahimicSettingEntry((NahimicSettingsControlLib.ENahimicSetting)NahimicSettingsControlLib.Enum.ENahimicSetting.KS_EQ_TYPE_FREQUENCYBAND6),
                 new NahimicSettingEntry((NahimicSettingsControlLib.ENahimicSetting)NahimicSettingsControlLib.Enum.ENahimicSetting.KS_EQ_TYPE_FREQUENCYBAND7),
                 new NahimicSettingEntry((NahimicSettingsControlLib.ENahimicSetting)NahimicSettingsControlLib.Enum.ENahimicSetting.KS_EQ_TYPE_FREQUENCYBAND8),
+                new NahimicSettingEntry((NahimicSettingsControlLib.ENahimicSetting)NahimicSettingsControlLib.Enum.ENahimicSetting.KS_EQ_TYPE_FREQUENCYBAND9),
+                new NahimicSettingEntry((NahimicSettingsControlLib.ENahimicSetting)NahimicSettingsControlLib.Enum.ENahimicSetting.KS_EQ_TYPE_FREQUENCYBAND10),
             };
         }
 

@@ -15,7 +15,7 @@ namespace UISonicStudioSC
                 NSSimpleControl simpleControl = new NSSimpleControl();
                 simpleControl.OpenStore(out nsStore);
                 nsStore.OpenSetting(ANahimicSetting, out nsSetting);
-                nsSetting.GetBoolSetting(ref boolState);
+                nsSetting.GetBoolSetting(out boolState);
             }
             catch
             {
@@ -49,7 +49,7 @@ namespace UISonicStudioSC
                 NSSimpleControl simpleControl = new NSSimpleControl();
                 simpleControl.OpenStore(out nsStore);
                 nsStore.OpenSetting(ANahimicSetting, out nsSetting);
-                nsSetting.GetBoolTraits(ref boolState);
+                nsSetting.GetBoolTraits(out boolState);
             }
             catch
             {
@@ -67,7 +67,7 @@ namespace UISonicStudioSC
                 NSSimpleControl simpleControl = new NSSimpleControl();
                 simpleControl.OpenStore(out nsStore);
                 nsStore.OpenSetting(ANahimicSetting, out nsSetting);
-                nsSetting.GetFloatSetting(ref floatValue);
+                nsSetting.GetFloatSetting(out floatValue);
             }
             catch
             {
@@ -103,7 +103,7 @@ namespace UISonicStudioSC
                 NSSimpleControl simpleControl = new NSSimpleControl();
                 simpleControl.OpenStore(out nsStore);
                 nsStore.OpenSetting(ANahimicSetting, out nsSetting);
-                nsSetting.GetFloatTraits(ref defaultFloatValue, ref floatMin, ref floatMax);
+                nsSetting.GetFloatTraits(out defaultFloatValue, out floatMin, out floatMax);
             }
             catch
             {

@@ -31,6 +31,7 @@ namespace PellaRen
         public DisplaySettingsControl()
         {
             InitializeComponent();
+            TestToggleButton.File = Path.Combine(AppContext.BaseDirectory, "Resources", "Sounds", "SonicRadarTest.wav");
         }
 
         // Mouse
@@ -241,7 +242,7 @@ namespace PellaRen
 
         void ResetButton_Click(object sender, RoutedEventArgs e)
         {
-            ApplicationInfo defaultAppInfo = new ApplicationInfo(NSControlStore._nsCtrl);
+            ApplicationInfo defaultAppInfo = new ApplicationInfo(ZaldeNix.NahimicSettingsControl.s_NahimicSettings);
             _appInfo.SonicMapperTransparency = defaultAppInfo.SonicMapperTransparency;
             _appInfo.SonicMapperSignalSmoothness = defaultAppInfo.SonicMapperSignalSmoothness;
             _appInfo.SonicMapperSignalTransparency = defaultAppInfo.SonicMapperSignalTransparency;

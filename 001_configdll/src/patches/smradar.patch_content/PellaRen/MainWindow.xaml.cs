@@ -46,8 +46,8 @@ namespace PellaRen
             _pGfxClient = SonicMapperDisplay.Init (true);
             System.Windows.Interop.HwndSource S_SonicMapperDisplayImageSource = (System.Windows.Interop.HwndSource)PresentationSource.FromVisual (SonicMapperDisplayImage);
             System.Windows.Interop.HwndSource S_SonicMapperDisplayBorderSource = (System.Windows.Interop.HwndSource)PresentationSource.FromVisual (SonicMapperDisplayBorder);
-            int iWidth = (int)SonicMapperDisplayImage.ActualWidth;
-            int iHeight = (int)SonicMapperDisplayImage.ActualHeight;
+            int iWidth = (int)SonicMapperDisplayBorder.ActualWidth;
+            int iHeight = (int)SonicMapperDisplayBorder.ActualHeight;
             SonicMapperDisplay.SetTarget (_pGfxClient, S_SonicMapperDisplayImageSource.Handle, (IntPtr)0, iWidth, iHeight);
             System.Windows.Media.Color color = System.Windows.Media.Colors.Black;
             try
@@ -287,12 +287,12 @@ namespace PellaRen
                     for (int i = 0; i < k; ++i)
                     {
                         String appId = arrAppIds[i];
-                        ApplicationInfo newApp = new ApplicationInfo(NSControlStore._nsCtrl, appId, _pGfxClient);
+                        ApplicationInfo newApp = new ApplicationInfo(ZaldeNix.NahimicSettingsControl.s_NahimicSettings, appId, _pGfxClient);
                         newApp.PropertyChanged += new PropertyChangedEventHandler (AppInfo_PropertyChanged);
                         _appList.Add (newApp);
                     }
 
-                    ApplicationInfo testAppInfo = new ApplicationInfo (NSControlStore._nsCtrl, _appProfileTestId);
+                    ApplicationInfo testAppInfo = new ApplicationInfo (ZaldeNix.NahimicSettingsControl.s_NahimicSettings, _appProfileTestId);
                     if ((k > 1) && (_appList.Contains (testAppInfo)))
                     {
                         _appList.Remove (testAppInfo);

@@ -79,7 +79,7 @@ namespace PellaRen
         {
             try
             {
-                System.Diagnostics.Process.Start ("http://www.briveria.com");
+                System.Diagnostics.Process.Start (new System.Diagnostics.ProcessStartInfo ("http://www.briveria.com") { UseShellExecute = true });
             }
             catch (Exception ex)
             {

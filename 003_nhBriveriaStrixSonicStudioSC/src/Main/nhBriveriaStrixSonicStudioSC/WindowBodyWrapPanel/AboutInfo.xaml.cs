@@ -154,7 +154,7 @@ namespace UISonicStudioSC
         {
             try
             {
-                Process.Start("http://www.briveria.example");
+                Process.Start(new ProcessStartInfo("http://www.briveria.example") { UseShellExecute = true });
             }
             catch (Exception ex)
             {

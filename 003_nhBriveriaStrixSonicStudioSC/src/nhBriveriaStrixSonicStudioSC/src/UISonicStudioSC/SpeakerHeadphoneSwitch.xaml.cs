@@ -165,7 +165,7 @@ namespace UISonicStudioSC
             if (DeviceIDString != "")
             {
                 AudioDeviceManagerLib.AudioDeviceManagerCOM lAudioDeviceManagerCOM = new AudioDeviceManagerLib.AudioDeviceManagerCOM();
-                lAudioDeviceManagerCOM.SetAsDefaultDevice(AudioDeviceManagerLib.EDataFlow.eRender, DeviceIDString);
+                lAudioDeviceManagerCOM.SetAsDefaultDevice((NAudio.CoreAudioApi.DataFlow)AudioDeviceManagerLib.EDataFlow.eRender, DeviceIDString);
             }
         }
 

@@ -1,0 +1,62 @@
+using System;
+using System.Windows.Controls;
+using NAudio.CoreAudioApi;
+
+namespace ZaldeNix
+{
+    /// <summary>
+    /// The master volume (0 to 100) of the Core Audio endpoint MMDeviceID, following changes made elsewhere
+    /// </summary>
+    public class WindowsVolumeSlider : Slider
+    {
+        private string _mmDeviceId;
+        private AudioEndpointVolume _endpointVolume;
+        private bool _bUpdateUI = false;
+
+        public WindowsVolumeSlider()
+        {
+            Minimum = 0;
+            Maximum = 100;
+        }
+
+        public string MMDeviceID
+        {
+            get { return _mmDeviceId; }
+            set
+            {
+                if (_endpointVolume != null)
+                {
+                    _endpointVolume.OnVolumeNotification -= HandleVolumeNotification;
+                }
+                _mmDeviceId = value;
+                _endpointVolume = (value != null) ? new MMDeviceEnumerator().GetDevice(value).AudioEndpointVolume : null;
+                if (_endpointVolume != null)
+                {
+                    _endpointVolume.OnVolumeNotification += HandleVolumeNotification;
+                    ShowVolume(_endpointVolume.MasterVolumeLevelScalar);
+                }
+            }
+        }
+
+        private void HandleVolumeNotification(AudioVolumeNotificationData data)
+        {
+            Dispatcher.BeginInvoke(new Action(() => ShowVolume(data.MasterVolume)));
+        }
+
+        private void ShowVolume(float volumeScalar)
+        {
+            _bUpdateUI = true;
+            Value = volumeScalar * 100;
+            _bUpdateUI = false;
+        }
+
+        protected override void OnValueChanged(double oldValue, double newValue)
+        {
+            base.OnValueChanged(oldValue, newValue);
+            if (!_bUpdateUI && _endpointVolume != null)
+            {
+                _endpointVolume.MasterVolumeLevelScalar = (float)(newValue / 100);
+            }
+        }
+    }
+}
