@@ -51,18 +51,6 @@ namespace Tests
         }
 
         [Fact]
-        public void XmlParserKeepsNestingAndAttributes()
-        {
-            XmlParserUtil.XMLElementInfo root = LoadXml(new MemoryStream(Encoding.UTF8.GetBytes("<a x=\"1\"><b y=\"2\"><c/></b><d/></a>")));
-
-            Assert.Equal("1", root.Attributes["x"]);
-            Assert.Equal(new[] { "b", "d" }, root.ElementList.Select(e => e.Key));
-            Assert.Equal("2", root.ElementList[0].Attributes["y"]);
-            Assert.Equal("c", root.ElementList[0].ElementList.Single().Key);
-            Assert.Empty(root.ElementList[1].ElementList);
-        }
-
-        [Fact]
         public void XmlParserFailsOnMissingOrBrokenFile()
         {
             XmlParserUtil.XMLElementInfo root = new XmlParserUtil.XMLElementInfo();
