@@ -19,15 +19,10 @@ namespace ZaldeNix
             get { return _mmDeviceId; }
             set
             {
-                if (_endpointVolume != null)
-                {
-                    _endpointVolume.OnVolumeNotification -= HandleVolumeNotification;
-                }
                 _mmDeviceId = value;
-                _endpointVolume = (value != null) ? new MMDeviceEnumerator().GetDevice(value).AudioEndpointVolume : null;
+                _endpointVolume = WindowsVolumeSlider.FollowEndpoint(_endpointVolume, value, HandleVolumeNotification);
                 if (_endpointVolume != null)
                 {
-                    _endpointVolume.OnVolumeNotification += HandleVolumeNotification;
                     ShowMute(_endpointVolume.Mute);
                 }
             }

@@ -24,18 +24,28 @@ namespace ZaldeNix
             get { return _mmDeviceId; }
             set
             {
-                if (_endpointVolume != null)
-                {
-                    _endpointVolume.OnVolumeNotification -= HandleVolumeNotification;
-                }
                 _mmDeviceId = value;
-                _endpointVolume = (value != null) ? new MMDeviceEnumerator().GetDevice(value).AudioEndpointVolume : null;
+                _endpointVolume = FollowEndpoint(_endpointVolume, value, HandleVolumeNotification);
                 if (_endpointVolume != null)
                 {
-                    _endpointVolume.OnVolumeNotification += HandleVolumeNotification;
                     ShowVolume(_endpointVolume.MasterVolumeLevelScalar);
                 }
             }
+        }
+
+        // The volume of the endpoint mmDeviceId, whose changes go to handler instead of the previous endpoint's
+        internal static AudioEndpointVolume FollowEndpoint(AudioEndpointVolume endpointVolume, string mmDeviceId, AudioEndpointVolumeNotificationDelegate handler)
+        {
+            if (endpointVolume != null)
+            {
+                endpointVolume.OnVolumeNotification -= handler;
+            }
+            endpointVolume = (mmDeviceId != null) ? new MMDeviceEnumerator().GetDevice(mmDeviceId).AudioEndpointVolume : null;
+            if (endpointVolume != null)
+            {
+                endpointVolume.OnVolumeNotification += handler;
+            }
+            return endpointVolume;
         }
 
         private void HandleVolumeNotification(AudioVolumeNotificationData data)
