@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using NahimicSettingsControlLib;
 using Xunit;
 using ZaldeNix;
@@ -58,6 +59,41 @@ namespace Tests
             preview.SetBoolSetting(!state);
             preview.SetBoolSetting(state);
             Assert.Equal(seen, seeing.Changes.Count);
+        }
+
+        [Fact]
+        public void ProfilesAreTheSameProfileByIdAndOnlyTheDefaultIsDefault()
+        {
+            INSProfile defaultProfile;
+            NahimicSettingsControl.s_NahimicSettings.OpenDefaultProfile(out defaultProfile);
+            INSProfile copy;
+            NahimicSettingsControl.s_NahimicSettings.DuplicateProfile(new ZaldeNix.ProfileControls.NSProfile(defaultProfile).ID, out copy);
+            try
+            {
+                var selected = new ZaldeNix.ProfileControls.NSProfile(defaultProfile);
+                var copied = new ZaldeNix.ProfileControls.NSProfile(copy);
+
+                Assert.Equal(new ZaldeNix.ProfileControls.NSProfile(defaultProfile), selected);
+                Assert.NotEqual(copied, selected);
+                Assert.True(selected.IsDefault);
+                Assert.False(copied.IsDefault);
+            }
+            finally
+            {
+                NahimicSettingsControl.s_NahimicSettings.RemoveProfile(copy);
+            }
+        }
+
+        [Fact]
+        public void VirtualSpeakersReadTheAngleSettingsTheirViewWatches()
+        {
+            var watched = Enumerable.Range(0, 8).Select(i => ENahimicSetting.NS_PARAM_ID_SA_SPEAKER_ANGLE_FL + i).ToList();
+            var speakers = new[] { ESpeakerId.k_FrontLeft71, ESpeakerId.k_FrontRight71, ESpeakerId.k_Center71, ESpeakerId.k_SubWoofer71,
+                ESpeakerId.k_RearLeft71, ESpeakerId.k_RearRight71, ESpeakerId.k_SideLeft71, ESpeakerId.k_SideRight71 };
+
+            Assert.Equal(watched, speakers.Select(ESpeakersDeflautValues.GetENahimicSetting));
+            Assert.All(speakers, s => Assert.Equal(EAudioMask._7_1_Speaker, ESpeakersDeflautValues.GetEAudioMask(s)));
+            Assert.Equal(-Math.PI / 2, ESpeakersDeflautValues.GetDefaultRadAngle(ESpeakerId.k_SideRight71), 6);
         }
     }
 }
