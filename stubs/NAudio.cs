@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using NAudio.CoreAudioApi.Interfaces;
 using NAudio.Wave;
 
@@ -64,6 +65,38 @@ namespace NAudio.CoreAudioApi
             // Read from the format's own WAVEFORMATEXTENSIBLE bytes: after its length (4) and WAVEFORMATEX (18) come the valid bits (2) and the channel mask (4)
             public int ValidBitsPerSample => BitConverter.ToInt16(Serialized(format), 22);
             public int ChannelMask => BitConverter.ToInt32(Serialized(format), 24);
+        }
+
+        extension(WaveFormatExtensible)
+        {
+            // The maker's 5-argument constructor: a PCM format with the valid bits and channel mask given, read back from WAVEFORMATEXTENSIBLE bytes
+            public static WaveFormatExtensible Create(int rate, int bits, int validBits, int channels, int channelMask)
+            {
+                MemoryStream stream = new MemoryStream();
+                BinaryWriter writer = new BinaryWriter(stream);
+                int blockAlign = channels * bits / 8;
+                writer.Write((ushort)WaveFormatEncoding.Extensible);
+                writer.Write((short)channels);
+                writer.Write(rate);
+                writer.Write(rate * blockAlign);
+                writer.Write((short)blockAlign);
+                writer.Write((short)bits);
+                writer.Write((short)22);
+                writer.Write((short)validBits);
+                writer.Write(channelMask);
+                writer.Write(new Guid("00000001-0000-0010-8000-00aa00389b71").ToByteArray()); // KSDATAFORMAT_SUBTYPE_PCM
+                byte[] bytes = stream.ToArray();
+                IntPtr pointer = Marshal.AllocHGlobal(bytes.Length);
+                try
+                {
+                    Marshal.Copy(bytes, 0, pointer, bytes.Length);
+                    return (WaveFormatExtensible)WaveFormat.MarshalFromPtr(pointer);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(pointer);
+                }
+            }
         }
 
         extension(AudioSessionManager manager)

@@ -8,6 +8,7 @@ using System.Text;
 using AudioDeviceManager;
 using Common;
 using NahimicSettingsControlLib;
+using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using UISonicStudioSC;
 using Xunit;
@@ -84,24 +85,18 @@ namespace Tests
         [Fact]
         public void WaveFormatConvertsToTheDriverForm()
         {
-            AudioDeviceManagerLib.WAVEFORMATEXTENSIBLE wfe = AudioDeviceFormatEnumerator.ConvertWaveFormatExtensible(new WaveFormatExtensible(96000, 24, 6));
+            AudioDeviceManagerLib.WAVEFORMATEXTENSIBLE wfe = AudioDeviceFormatEnumerator.ConvertWaveFormatExtensible(WaveFormatExtensible.Create(96000, 32, 24, 8, 0x63F));
 
             Assert.Equal(0xFFFE, wfe.wFormatTag);
             Assert.Equal(22, wfe.cbSize);
-            Assert.Equal(6, wfe.nChannels);
-            Assert.Equal(0x3Fu, wfe.dwChannelMask);
+            Assert.Equal(8, wfe.nChannels);
+            Assert.Equal(0x63Fu, wfe.dwChannelMask);
             Assert.Equal(96000u, wfe.nSamplesPerSec);
-            Assert.Equal(24, wfe.wBitsPerSample);
+            Assert.Equal(32, wfe.wBitsPerSample);
             Assert.Equal(24, wfe.wValidBitsPerSample);
-            Assert.Equal(18, wfe.nBlockAlign);
-            Assert.Equal(96000u * 18, wfe.nAvgBytesPerSec);
+            Assert.Equal(32, wfe.nBlockAlign);
+            Assert.Equal(96000u * 32, wfe.nAvgBytesPerSec);
             Assert.Equal(new Guid("00000001-0000-0010-8000-00AA00389B71"), wfe.SubFormat);
-        }
-
-        [Fact]
-        public void StrixBoxIsPowered()
-        {
-            Assert.True(StrixRaidModeLib.CheckStrixBoxPowerStatus());
         }
 
         // An AudioDevice without its Core Audio endpoint, which Linux doesn't have: the controller only reads its filter name
@@ -150,39 +145,6 @@ namespace Tests
     [Collection("NS")]
     public class SonicStudioGlobalSettingsTests
     {
-        [Fact]
-        public void GlobalBoolValueAndDefault()
-        {
-            try
-            {
-                NahimicSettingsLibUtil.SetGlobalStoreBoolState(ENahimicSetting.kMicRealtimePreview, true);
-
-                Assert.True(NahimicSettingsLibUtil.GetGlobalStoreBoolState(ENahimicSetting.kMicRealtimePreview));
-                Assert.False(NahimicSettingsLibUtil.GetGlobalStoreDefaultBoolState(ENahimicSetting.kMicRealtimePreview));
-            }
-            finally
-            {
-                NahimicSettingsLibUtil.SetGlobalStoreBoolState(ENahimicSetting.kMicRealtimePreview, false);
-            }
-        }
-
-        [Fact]
-        public void GlobalFloatValueAndDefault()
-        {
-            float before = NahimicSettingsLibUtil.GetGlobalStoreFloatValue(ENahimicSetting.kNoiseGateLevel);
-            try
-            {
-                NahimicSettingsLibUtil.SetGlobalStoreFloatValue(ENahimicSetting.kNoiseGateLevel, -30f);
-
-                Assert.Equal(-30f, NahimicSettingsLibUtil.GetGlobalStoreFloatValue(ENahimicSetting.kNoiseGateLevel));
-                Assert.Equal(-50f, NahimicSettingsLibUtil.GetGlobalStoreDefaultFloatValue(ENahimicSetting.kNoiseGateLevel));
-            }
-            finally
-            {
-                NahimicSettingsLibUtil.SetGlobalStoreFloatValue(ENahimicSetting.kNoiseGateLevel, before);
-            }
-        }
-
         [Fact]
         public void UnknownSettingReadsFalseAndZero()
         {

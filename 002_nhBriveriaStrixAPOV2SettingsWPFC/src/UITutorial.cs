@@ -76,6 +76,7 @@ public partial class UITutorial : System.Windows.Controls.UserControl
 
             if (value == Visibility.Visible)
             {
+                UpdateLayout();
                 Update();
             }
         }

@@ -87,7 +87,7 @@ namespace AudioDeviceManager
                         int bitsPerSample = GetBitsPerSample(bitRate);
                         int validBitsPerSample = GetValidBitsPerSample(bitRate);
 
-                        WaveFormatExtensible newWaveFormat = new WaveFormatExtensible(sampleRate, bitsPerSample, channelCount);
+                        WaveFormatExtensible newWaveFormat = WaveFormatExtensible.Create(sampleRate, bitsPerSample, validBitsPerSample, channelCount, channelMask);
 
                         Boolean bIsSupported = myAudioClient.IsFormatSupported(AudioClientShareMode.Exclusive, newWaveFormat);
                         if (bIsSupported)
