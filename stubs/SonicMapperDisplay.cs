@@ -1,7 +1,9 @@
 // Stands in for SonicMapperDisplay, Sonic Radar's native radar renderer: clients that keep
-// what they are told and, once started, give frames of the target's size made from the background.
+// what they are told and, once started, give frames of the target's size made from the background; hotkeys
+// are captured from the keyboard.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -119,19 +121,59 @@ namespace PellaRen
             Get(client).Application = fullPath;
         }
 
-        // No keyboard hook here: waits until the capture is cancelled, then reports no key.
+        [DllImport("user32.dll")]
+        private static extern short GetAsyncKeyState(int vKey);
+
+        private static bool IsDown(int vKey)
+        {
+            return (GetAsyncKeyState(vKey) & 0x8000) != 0;
+        }
+
+        // Ctrl, Shift and Alt, which go with a key instead of being one
+        private static readonly int[] _modifiers = { 0x11, 0x10, 0x12 };
+        // The keys a shortcut may end on: from Backspace (below are the mouse buttons), without the modifiers and their left and right forms
+        private static readonly int[] _keys = Enumerable.Range(0x08, 0xF8).Except(_modifiers).Except(Enumerable.Range(0xA0, 6)).ToArray();
+
+        // Watches the keyboard until a key is newly pressed, or the capture is cancelled (key 0). The key is packed as
+        // ShortKeyConverter reads it: its virtual key in the low byte, then those of the modifiers held, one a byte.
         public static void CaptureShortcut(IntPtr client, int action, out int ctrl, out int key)
         {
+            key = 0;
+            HashSet<int> held = new HashSet<int>(_keys.Where(IsDown));
             lock (_capturing)
             {
                 _capturing.Add(client);
-                while (_capturing.Contains(client))
+                while (key == 0)
                 {
-                    Monitor.Wait(_capturing);
+                    Monitor.Wait(_capturing, 10);
+                    if (!_capturing.Contains(client))
+                    {
+                        break;
+                    }
+                    foreach (int vKey in _keys)
+                    {
+                        if (!IsDown(vKey))
+                        {
+                            held.Remove(vKey);
+                        }
+                        else if (held.Add(vKey) && key == 0)
+                        {
+                            key = vKey;
+                        }
+                    }
+                }
+                _capturing.Remove(client);
+            }
+            int shift = 8;
+            foreach (int modifier in _modifiers)
+            {
+                if (key != 0 && IsDown(modifier))
+                {
+                    key |= modifier << shift;
+                    shift += 8;
                 }
             }
-            ctrl = 0;
-            key = 0;
+            ctrl = key >> 8;
         }
 
         public static void CaptureShortcutCancel(IntPtr client)

@@ -238,7 +238,7 @@ namespace SonicMapperProfileCOMDllLib
     }
 
     // The scan finds the executables under the folder that the environment variable
-    // SONICMAPPER_GAMES_FOLDER names (none while it is unset).
+    // SONICMAPPER_GAMES_FOLDER names (none while it is unset or the folder is missing).
     public class ParsingGamesListCOMClass : IParsingGamesListCOM
     {
         private static string[] _games = new string[0];
@@ -246,7 +246,9 @@ namespace SonicMapperProfileCOMDllLib
         public void ScanSupportedGames()
         {
             string folder = Environment.GetEnvironmentVariable("SONICMAPPER_GAMES_FOLDER");
-            _games = string.IsNullOrEmpty(folder) ? new string[0] : Directory.GetFiles(folder, "*.exe", SearchOption.AllDirectories);
+            // A missing folder holds no game; folders that can't be read are skipped (EnumerationOptions.IgnoreInaccessible)
+            _games = string.IsNullOrEmpty(folder) || !Directory.Exists(folder) ? new string[0]
+                : Directory.GetFiles(folder, "*.exe", new EnumerationOptions { RecurseSubdirectories = true });
         }
 
         public void GetScannedGamesCount(out int count) { count = _games.Length; }

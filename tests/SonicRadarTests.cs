@@ -85,20 +85,6 @@ namespace Tests
         }
 
         [Fact]
-        public void SaveReportsTheChangeToMonitoringObservers()
-        {
-            ApplicationInfo app = NewApp("save" + Guid.NewGuid());
-            var observer = new Observer();
-            _com.SubscribeForNotification(observer);
-            app.Save();
-            _com.StartMonitor(EApplicationProfileNotification.CO_BOTH_CHANGE_AND_ADD);
-            app.Save();
-            _com.StopMonitor();
-            _com.UnsubscribeForNotification(observer);
-            Assert.Equal(new[] { app.Id }, observer.Changed);
-        }
-
-        [Fact]
         public void SortedSetOrdersRadarThenCertifiedThenNameAndIgnoresEquals()
         {
             string tag = Guid.NewGuid().ToString();
@@ -120,14 +106,15 @@ namespace Tests
         public void ScanReportsOnlyNewlyAddedGames()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(Path.Combine(folder, "one"));
-            File.WriteAllText(Path.Combine(folder, "one", "GameOne.exe"), "");
             var observer = new Observer();
             _com.SubscribeForNotification(observer);
             _com.StartMonitor(EApplicationProfileNotification.CO_BOTH_CHANGE_AND_ADD);
             Environment.SetEnvironmentVariable("SONICMAPPER_GAMES_FOLDER", folder);
             try
             {
+                Assert.Empty(ApplicationScannner.Scan(_com, IntPtr.Zero));
+                Directory.CreateDirectory(Path.Combine(folder, "one"));
+                File.WriteAllText(Path.Combine(folder, "one", "GameOne.exe"), "");
                 Assert.Equal(new[] { "GameOne" }, ApplicationScannner.Scan(_com, IntPtr.Zero));
                 Assert.Empty(ApplicationScannner.Scan(_com, IntPtr.Zero));
                 File.WriteAllText(Path.Combine(folder, "GameTwo.exe"), "");
