@@ -69,27 +69,19 @@ namespace NAudio.CoreAudioApi
 
         extension(WaveFormatExtensible)
         {
-            // The maker's 5-argument constructor: a PCM format with the valid bits and channel mask given, read back from WAVEFORMATEXTENSIBLE bytes
+            // The maker's 5-argument constructor: NAudio's PCM format, with the valid bits, channel mask and PCM subformat
+            // written into its WAVEFORMATEXTENSIBLE bytes (at the offsets above, the subformat after the mask) and read back
             public static WaveFormatExtensible Create(int rate, int bits, int validBits, int channels, int channelMask)
             {
-                MemoryStream stream = new MemoryStream();
-                BinaryWriter writer = new BinaryWriter(stream);
-                int blockAlign = channels * bits / 8;
-                writer.Write((ushort)WaveFormatEncoding.Extensible);
-                writer.Write((short)channels);
-                writer.Write(rate);
-                writer.Write(rate * blockAlign);
-                writer.Write((short)blockAlign);
-                writer.Write((short)bits);
-                writer.Write((short)22);
-                writer.Write((short)validBits);
-                writer.Write(channelMask);
-                writer.Write(new Guid("00000001-0000-0010-8000-00aa00389b71").ToByteArray()); // KSDATAFORMAT_SUBTYPE_PCM
-                byte[] bytes = stream.ToArray();
-                IntPtr pointer = Marshal.AllocHGlobal(bytes.Length);
+                byte[] bytes = Serialized(new WaveFormatExtensible(rate, bits, channels));
+                BitConverter.GetBytes((short)validBits).CopyTo(bytes, 22);
+                BitConverter.GetBytes(channelMask).CopyTo(bytes, 24);
+                new Guid("00000001-0000-0010-8000-00aa00389b71").ToByteArray().CopyTo(bytes, 28); // KSDATAFORMAT_SUBTYPE_PCM
+                // Without the length that Serialize writes first
+                IntPtr pointer = Marshal.AllocHGlobal(bytes.Length - 4);
                 try
                 {
-                    Marshal.Copy(bytes, 0, pointer, bytes.Length);
+                    Marshal.Copy(bytes, 4, pointer, bytes.Length - 4);
                     return (WaveFormatExtensible)WaveFormat.MarshalFromPtr(pointer);
                 }
                 finally

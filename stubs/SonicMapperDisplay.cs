@@ -156,9 +156,10 @@ namespace PellaRen
                         {
                             held.Remove(vKey);
                         }
-                        else if (held.Add(vKey) && key == 0)
+                        else if (held.Add(vKey))
                         {
                             key = vKey;
+                            break;
                         }
                     }
                 }
