@@ -122,5 +122,10 @@ namespace PellaRen
             return strID.Equals(enhInf.strID);
         }
 
+        public override int GetHashCode()
+        {
+            return strID.GetHashCode();
+        }
+
     }
 }

@@ -51,7 +51,7 @@ namespace PellaRen
 
                 try
                 {
-                    XmlTextReader xmlReader = new XmlTextReader(settingsFilePath);
+                    using XmlTextReader xmlReader = new XmlTextReader(settingsFilePath);
                     xmlReader.XmlResolver = null;
 
                     while (xmlReader.Read())

@@ -107,6 +107,7 @@ namespace PellaRen
             int hotKeyValue = (int)this.HotKeyAction;
             ESMHotKeyAction action = this.HotKeyAction;
             ApplicationInfo context = this._appInfo;
+            this.IsCapturing = true;
             Thread captureThread = new Thread(new ThreadStart(delegate()
             {
                 int hotKeyValue_ = hotKeyValue, ctrl, _key;
@@ -372,6 +373,7 @@ namespace PellaRen
         static void ApplicationInfoPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var hotkey = (Hotkey)d;
+            hotkey._appInfo = (ApplicationInfo)e.NewValue;
             hotkey.IsEnabled = e.NewValue != null;
         }
     }

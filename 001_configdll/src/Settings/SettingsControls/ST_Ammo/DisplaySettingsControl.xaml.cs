@@ -185,6 +185,7 @@ namespace PellaRen
             if (_isInitialized)
             {
                 _updateSonicMapperDisplayTimer.Stop();
+                Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
                 SonicMapperDisplay.Stop(_pGfxClient2);
                 SonicMapperDisplay.Uninit(_pGfxClient2);
                 _isInitialized = false;

@@ -28,6 +28,7 @@ namespace PellaRen
         private string _UISonicRadarAppName = "SonicRadar.exe";
         public ApplicationInfo currentApplication;
         private System.Threading.Timer _delayedSaveTimer;
+        private ApplicationInfo _delayedSaveAppInfo;
         private HelpWindow _helpWindow;
 
         public MainWindow()
@@ -312,6 +313,14 @@ namespace PellaRen
             ApplicationInfo _appInfo = (ApplicationInfo)sender;
             lock (this)
             {
+                // A timer pending for another application saves that one now.
+                if (_delayedSaveTimer != null && !_appInfo.Equals (_delayedSaveAppInfo))
+                {
+                    _delayedSaveTimer.Dispose ();
+                    DelayedSave (_delayedSaveAppInfo);
+                }
+                _delayedSaveAppInfo = _appInfo;
+
                 // If timer exists, reset it.
                 if (_delayedSaveTimer == null)
                 {
