@@ -721,7 +721,7 @@ namespace AudioDeviceManager
 
         public void OnDefaultDeviceChanged(DataFlow flow, Role role, String defaultDeviceId)
         {
-            Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, (Action)(() =>
+            Application.Current?.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, (Action)(() =>
             {
                 if ((role == Role.Multimedia) && (flow == _dataFlow))
                 {

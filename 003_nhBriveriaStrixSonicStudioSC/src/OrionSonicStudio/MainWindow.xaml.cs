@@ -691,7 +691,7 @@ namespace UISonicStudioSC
             {
                if (device.Type == EAudioDeviceType.Headphones)
                {
-                  if (device.FilterName == null)
+                  if (device.FilterName == null && deviceSpeakerFilterName != null)
                   {
                      string strCurrOutputDevFilterName = null;
                      if (deviceSpeakerFilterName[0].Equals('{'))
@@ -1103,7 +1103,7 @@ namespace UISonicStudioSC
                   NahimicSettings3DSpeakersReal.MMDeviceID = audioDevice.ID;
                   NahimicSettings3DSpeakersVirtual.MMDeviceID = audioDevice.ID;
                }
-               catch { }
+               catch { _bMuteAudioFormatComboBoxes = false; }
             }
             else
             {
@@ -1758,6 +1758,8 @@ namespace UISonicStudioSC
             return;
 
          BitDepth bitDepth = (BitDepth)BitDepthsComboBox.SelectedItem;
+         if (bitDepth == null)
+            return;
 
          List<int> sampleRates = (_audioFormatEnumerator != null) ? _audioFormatEnumerator.GetSampleRates(config.ChannelCount, bitDepth.Depth) : new List<int>();
 
@@ -2089,6 +2091,7 @@ namespace UISonicStudioSC
          else
             process.StartInfo.Arguments = "/Stop SM::Radar ApplicationDetection SonicMapperProfile";
          process.Start();
+         process.Dispose();
       }
 
       private void SonicRadarOnOff_Checked(object sender, EventArgs e)
@@ -2119,6 +2122,7 @@ namespace UISonicStudioSC
          process.StartInfo.Arguments = "/open_module SonicRadar.exe";
 
          process.Start();
+         process.Dispose();
       }
       #endregion
 

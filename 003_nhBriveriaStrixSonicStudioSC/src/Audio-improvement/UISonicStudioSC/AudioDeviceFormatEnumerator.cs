@@ -74,7 +74,7 @@ namespace AudioDeviceManager
             /* ----------------------------------- */
             #endregion
 
-            AudioClient myAudioClient = _audioDevice.GetMMDevice().AudioClient;
+            using AudioClient myAudioClient = _audioDevice.GetMMDevice().AudioClient;
             foreach (EChannelConfig channelConfig in requestedChannelConfigList)
             {
                 int channelCount = GetChannelCount(channelConfig);

@@ -88,6 +88,7 @@ namespace UISonicStudioSC
                                 }
                                 dv = null;
                             }
+                            enumerator.Dispose();
                             enumerator = null;
                         }
                     }
@@ -139,6 +140,7 @@ namespace UISonicStudioSC
                                 }
                                 dv = null;
                             }
+                            enumerator.Dispose();
                             enumerator = null;
                         }
                     }
@@ -214,8 +216,10 @@ namespace UISonicStudioSC
                                     }), dv.DataFlow);
                             }
                         }
+                        dv?.Dispose();
                         dv = null;
                     }
+                    enumerator.Dispose();
                     enumerator = null;
                 }), deviceId, newState);
         }

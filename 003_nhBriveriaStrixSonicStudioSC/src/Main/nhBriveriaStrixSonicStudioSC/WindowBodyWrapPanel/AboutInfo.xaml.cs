@@ -13,8 +13,8 @@ namespace UISonicStudioSC
     {
         public static string FirmwareVersion()
         {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_PnPSignedDriver");
-            ManagementObjectCollection collection = searcher.Get();
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_PnPSignedDriver");
+            using ManagementObjectCollection collection = searcher.Get();
             foreach (ManagementObject queryObj in collection)
             {
                 string HWID = string.Format("{0}", queryObj["HardWareID"]);

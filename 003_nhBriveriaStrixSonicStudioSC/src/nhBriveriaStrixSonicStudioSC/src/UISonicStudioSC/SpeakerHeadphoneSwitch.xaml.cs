@@ -100,7 +100,7 @@ namespace UISonicStudioSC
         {
             if (AAudiodevice == null)
             {
-                BindingOperations.ClearBinding(SpeakersButton, IsEnabledProperty);
+                BindingOperations.ClearBinding(this, IsDefaultDeviceProperty);
                 DeviceIDString = "";                
             }
             else

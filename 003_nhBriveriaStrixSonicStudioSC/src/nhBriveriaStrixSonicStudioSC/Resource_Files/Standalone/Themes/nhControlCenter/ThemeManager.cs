@@ -38,10 +38,10 @@ namespace NhSMTheme
                 return true; //Theme change successful
 
             }
-            catch (Exception)
+            catch (Exception exception)
             {
                 //Theme not found in manifest, throw an exception
-                throw new ThemeNotFoundException("Theme " + themeName + " not found");
+                throw new ThemeNotFoundException("Theme " + themeName + " not found", exception);
             }
             
         }
