@@ -30,6 +30,12 @@ namespace ZaldeNix
         {
             if (bDisposing)
             {
+                if (this.m_bRegistered)
+                {
+                    NahimicSettingsControlLib.INSNotificationClient client = this;
+                    NahimicSettingsControl.s_NahimicSettings.UnregisterNotificationClient(ref client);
+                    this.m_bRegistered = false;
+                }
                 this.m_Observers = null;
             }
 
@@ -47,11 +53,11 @@ namespace ZaldeNix
                     NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);
                     this.m_bRegistered = true;
                 }
-            }
 
-            lock (this.m_Observers)
-            {
-                this.m_Observers.Add(observer);
+                lock (this.m_Observers)
+                {
+                    this.m_Observers.Add(observer);
+                }
             }
         }
 
@@ -75,15 +81,16 @@ namespace ZaldeNix
 
         public void Notify(NahimicSettingsControlLib.ENahimicSetting value, Guid? appId, Guid? profileId)
         {
-            if (this.m_Observers == null)
+            List<INahimicSettingsObserver> observers = this.m_Observers;
+            if (observers == null)
             {
                 return;
             }
 
             List<INahimicSettingsObserver> copy = new List<INahimicSettingsObserver>();
-            lock (this.m_Observers)
+            lock (observers)
             {
-                foreach (INahimicSettingsObserver observer in this.m_Observers)
+                foreach (INahimicSettingsObserver observer in observers)
                 {
                     if (observer.IsBlind == false)
                     {
@@ -100,15 +107,16 @@ namespace ZaldeNix
 
         public void NotifyStreamListChange()
         {
-            if (this.m_Observers == null)
+            List<INahimicSettingsObserver> observers = this.m_Observers;
+            if (observers == null)
             {
                 return;
             }
 
             List<INahimicSettingsObserver> copy = new List<INahimicSettingsObserver>();
-            lock (this.m_Observers)
+            lock (observers)
             {
-                foreach (INahimicSettingsObserver observer in this.m_Observers)
+                foreach (INahimicSettingsObserver observer in observers)
                 {
                     if (observer.IsBlind == false)
                     {

@@ -116,7 +116,7 @@ namespace ZaldeNix
             }
             if (_settingChangedTimer != null)
             {
-                _settingChangedTimer.Change(0, Timeout.Infinite);
+                _settingChangedTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 _settingChangedTimer.Dispose();
                 _settingChangedTimer = null;
             }

@@ -245,6 +245,7 @@ namespace ZaldeNix
             }
             try
             {
+                PART_StoreSettingsPanel.Children.Clear();
                 NahimicSettingsControlLib.INSStore nsStore = GetStore();
                 if (nsStore != null)
                 {
@@ -252,7 +253,6 @@ namespace ZaldeNix
                     nsStore.GetSettingCount(out iCount);
                     if (iCount > 0)
                     {
-                        PART_StoreSettingsPanel.Children.Clear();
                         for (int i = 0; i < iCount; i++)
                         {
                             bool bState = false;

@@ -210,6 +210,10 @@ public partial class UITutorial : System.Windows.Controls.UserControl
 
     void GoToNextStep()
     {
+        if (Steps.Count == 0)
+        {
+            return;
+        }
         ++_CurrentStepIndex;
         _CurrentStepIndex %= Steps.Count;
 
@@ -217,6 +221,10 @@ public partial class UITutorial : System.Windows.Controls.UserControl
     }
     void GoToPreviousStep()
     {
+        if (Steps.Count == 0)
+        {
+            return;
+        }
         --_CurrentStepIndex;
         while(_CurrentStepIndex < 0) 
         {

@@ -203,6 +203,7 @@ namespace ZaldeNix
             }
             catch (System.Runtime.InteropServices.COMException)
             {
+                SettingsHandler.IsMuted = false;
             }
         }
 
@@ -282,12 +283,12 @@ namespace ZaldeNix
                 NahimicSettingsSpeakerButton speakerButton = (NahimicSettingsSpeakerButton)sender;
                 NSSpeaker speaker = getSpeakerFromButton(speakerButton);
 
+                // Set before the mouse can be released
+                speakerButton.IsDragging = true;
                 Thread DelaySpatialResearch = new Thread(new ThreadStart(delegate
                 {
                     if (this != null)
                     {
-
-                        speakerButton.IsDragging = true;
 
                         System.Threading.Thread.Sleep(120);
 
@@ -409,7 +410,7 @@ namespace ZaldeNix
             Canvas.SetRight(Speakerbutton, 0);
             Canvas.SetBottom(Speakerbutton, 0);
 
-            Speakerbutton.Content = (int)speaker.NSRadAngle;
+            Speakerbutton.Content = (int)Math.Round(speaker.NSRadAngle * 180.0 / Math.PI);
 
         }
 
@@ -496,9 +497,9 @@ namespace ZaldeNix
 
                 double mouseAngle = ComputeMouseAngle();
 
-                // Clamp angle if needed
-                mouseAngle = Math.Min(mouseAngle, (double)angleMax);
-                mouseAngle = Math.Max(mouseAngle, (double)angleMin);
+                // Clamp angle if needed (the limits are in degrees)
+                mouseAngle = Math.Min(mouseAngle, (double)angleMax * Math.PI / 180.0);
+                mouseAngle = Math.Max(mouseAngle, (double)angleMin * Math.PI / 180.0);
 
                 button.Speaker.NSRadAngle = mouseAngle;
 
@@ -520,7 +521,7 @@ namespace ZaldeNix
                             break;
 
                         case "PART_NSSpeakerFC71":
-                            PART_NSSpeakerFC71.Speaker.NSRadAngle = -mouseAngle;
+                            PART_NSSpeakerFC71.Speaker.NSRadAngle = mouseAngle;
                             UpdateSpeakerAngle(PART_NSSpeakerFC71.Speaker);
                             break;
 

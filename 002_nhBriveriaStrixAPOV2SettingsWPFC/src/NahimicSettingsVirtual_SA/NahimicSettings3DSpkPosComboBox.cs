@@ -67,11 +67,12 @@ namespace ZaldeNix
 
         private void NahimicSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            PART_NahimicSettings3DSpkPosComboBox.SelectionChanged -= PART_NahimicSettings3DSpkPosComboBox_SelectionChanged;
             lock (this)
             {
                 if (_delayedNotifyTimer != null)
                 {
-                    _delayedNotifyTimer.Change(0, Timeout.Infinite);
+                    _delayedNotifyTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     _delayedNotifyTimer.Dispose();
                     _delayedNotifyTimer = null;
                 }

@@ -249,7 +249,7 @@ namespace ZaldeNix
             try
             {
                 audioPlayer.Stop();
-                lock (audioPlayer)
+                lock (this)
                 {
                     audioPlayer.Dispose();
                     audioPlayer = new AudioDeviceManager.NahimicAudioPlayer();
@@ -279,11 +279,12 @@ namespace ZaldeNix
                     return;
                 }
                 audioPlayer.Stop();
-                lock (audioPlayer)
+                lock (this)
                 {
                     audioPlayer.Dispose();
                     audioPlayer = new AudioDeviceManager.NahimicAudioPlayer();
                     audioPlayer.IsLooped = true;
+                    audioPlayer.SetMMDevice(MMDeviceId);
                     audioPlayer.Load(NSLoopedAudioFile);
                     audioPlayer.AudioStopped += NahimicAudioPlayer_AudioStopped;
                     started = audioPlayer.Play();
@@ -302,7 +303,7 @@ namespace ZaldeNix
         {
             try
             {
-                lock (audioPlayer)
+                lock (this)
                 {
                     audioPlayer.Stop();
                 }
@@ -314,7 +315,7 @@ namespace ZaldeNix
 
         void NahimicAudioPlayer_AudioStopped(object sender, EventArgs e)
         {
-            lock (audioPlayer)
+            lock (this)
             {
                 audioStopped();
             }

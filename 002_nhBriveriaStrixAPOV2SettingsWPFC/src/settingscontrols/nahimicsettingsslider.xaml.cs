@@ -197,7 +197,7 @@ namespace ZaldeNix
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             PART_Slider.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(NSSlider_ValueChanged);
-            this.ValueChanged = null;
+            this.MouseWheel -= new MouseWheelEventHandler(NahimicSettingsSlider_MouseWheel);
         }
 
         private void NSSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -273,6 +273,7 @@ namespace ZaldeNix
             {
                 _animation.From = PART_Slider.Value;
                 _animation.To = adjustedValue;
+                _animation.Completed -= new EventHandler(animation_Completed);
                 _animation.Completed += new EventHandler(animation_Completed);
                 _mute = true;
                 BeginAnimation(ValueProperty, _animation);

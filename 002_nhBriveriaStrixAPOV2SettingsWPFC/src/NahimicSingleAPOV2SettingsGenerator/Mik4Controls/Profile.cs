@@ -43,7 +43,7 @@ namespace ZaldeNix.ProfileControls
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ID.GetHashCode();
         }
         #endregion
 

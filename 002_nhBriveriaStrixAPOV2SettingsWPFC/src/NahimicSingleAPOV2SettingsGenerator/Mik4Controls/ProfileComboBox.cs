@@ -152,7 +152,8 @@ namespace ZaldeNix
         {
             NahimicSettingsControlLib.INSApplication insApplication = null;
             NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out insApplication);
-            _application = insApplication;
+            // An application named before the load stays
+            _application = _application ?? insApplication;
 
             INSNotificationClient client = this;
             NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref client);

@@ -47,6 +47,7 @@ namespace ZaldeNix
                 if (bCanBeReset)
                 {
                    insProfile.Reset();
+                   InternalUpdate();
                 }
             }
         }
@@ -57,7 +58,7 @@ namespace ZaldeNix
             INSProfile insProfile = null;
             NahimicSettingsControl.s_NahimicSettings.OpenProfile(ProfileId, out insProfile);
             bool bCanBeReset = false;
-            insProfile.CanBeReset(ref bCanBeReset);
+            insProfile?.CanBeReset(ref bCanBeReset);
             this.IsEnabled = bCanBeReset;
         }
     }

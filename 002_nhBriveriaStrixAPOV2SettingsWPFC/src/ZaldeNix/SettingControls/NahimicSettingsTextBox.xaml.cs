@@ -113,6 +113,11 @@ namespace ZaldeNix
                 return;
             }
 
+            // OnApplyTemplate may have attached them already
+            this.PART_SetButton.Click -= new RoutedEventHandler(PART_SetButton_Click);
+            this.PART_ResetButton.Click -= new RoutedEventHandler(PART_ResetButton_Click);
+            this.PART_NSTextBox.KeyUp -= new KeyEventHandler(PART_NSTextBox_KeyUp);
+            this.PART_NSTextBox.TextChanged -= new TextChangedEventHandler(this.NSTextBox_TextChanged);
             this.PART_SetButton.Click += new RoutedEventHandler(PART_SetButton_Click);
             this.PART_ResetButton.Click += new RoutedEventHandler(PART_ResetButton_Click);
             this.PART_NSTextBox.KeyUp += new KeyEventHandler(PART_NSTextBox_KeyUp);
@@ -208,7 +213,10 @@ namespace ZaldeNix
         
         private void NahimicSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            ValueChangedEventHandler = null;
+            this.PART_SetButton.Click -= new RoutedEventHandler(PART_SetButton_Click);
+            this.PART_ResetButton.Click -= new RoutedEventHandler(PART_ResetButton_Click);
+            this.PART_NSTextBox.KeyUp -= new KeyEventHandler(PART_NSTextBox_KeyUp);
+            this.PART_NSTextBox.TextChanged -= new TextChangedEventHandler(this.NSTextBox_TextChanged);
         }
         
         private void NSTextBox_TextChanged(object sender, RoutedEventArgs e)
@@ -260,6 +268,7 @@ namespace ZaldeNix
 
                     // in case of validated over or under range value, update textBox display
                     GetValueFromNS();
+                    SetTextBlockColor();
                 }
                 catch (Exception exception)
                 {

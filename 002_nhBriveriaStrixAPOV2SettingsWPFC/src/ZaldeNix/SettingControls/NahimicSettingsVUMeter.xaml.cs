@@ -86,7 +86,7 @@ namespace ZaldeNix
             float energy = 0.0f;
             NahimicSettingsControlLib.INSControl v = (NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings;
 
-            v.GetVUMeterEnergy(NSetting, _NSTarget, ref energy);
+            v.GetVUMeterEnergy(NSetting, NSTarget, ref energy);
             SettingsValue = energy;
             PART_NSVumeter.Value = energy;
         }

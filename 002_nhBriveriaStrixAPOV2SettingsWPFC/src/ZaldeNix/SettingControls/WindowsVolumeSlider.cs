@@ -39,8 +39,10 @@ namespace ZaldeNix
             if (endpointVolume != null)
             {
                 endpointVolume.OnVolumeNotification -= handler;
+                endpointVolume.Dispose();
             }
-            endpointVolume = (mmDeviceId != null) ? new MMDeviceEnumerator().GetDevice(mmDeviceId).AudioEndpointVolume : null;
+            using MMDeviceEnumerator deviceEnumerator = new MMDeviceEnumerator();
+            endpointVolume = (mmDeviceId != null) ? deviceEnumerator.GetDevice(mmDeviceId).AudioEndpointVolume : null;
             if (endpointVolume != null)
             {
                 endpointVolume.OnVolumeNotification += handler;

@@ -86,7 +86,7 @@ namespace ZaldeNix
             INSProfile insProfile = null;
             NahimicSettingsControl.s_NahimicSettings.OpenProfile(ProfileId, out insProfile);
             bool bCanBeDeleted = false;
-            insProfile.CanBeDeleted(ref bCanBeDeleted);
+            insProfile?.CanBeDeleted(ref bCanBeDeleted);
             this.IsEnabled = bCanBeDeleted;
         }
     }

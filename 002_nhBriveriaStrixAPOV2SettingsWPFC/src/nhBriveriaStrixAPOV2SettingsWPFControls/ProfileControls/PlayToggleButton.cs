@@ -53,9 +53,13 @@ namespace ZaldeNix
 
         private void PlayToggleButton_Loaded(object sender, RoutedEventArgs e)
         {
-            _audioPlayer = new NahimicAudioPlayer();
-            _audioPlayer.AudioStopped += AudioPlayer_AudioStopped;
-            _bIsAudioTestPlaying = false;
+            // A reload keeps the player, and what it plays
+            if (_audioPlayer == null)
+            {
+                _audioPlayer = new NahimicAudioPlayer();
+                _audioPlayer.AudioStopped += AudioPlayer_AudioStopped;
+                _bIsAudioTestPlaying = false;
+            }
 
             IsEnabled = System.IO.File.Exists(File);
         }

@@ -114,12 +114,13 @@ namespace ZaldeNix
             {
                 if (_delayedNotifyTimer != null)
                 {
-                    _delayedNotifyTimer.Change(0, System.Threading.Timeout.Infinite);
+                    _delayedNotifyTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                     _delayedNotifyTimer.Dispose();
                     _delayedNotifyTimer = null;
                 }
             }
 
+            PART_EQPresetComboBox.SelectionChanged -= new SelectionChangedEventHandler(this.PART_EQPresetComboBox_SelectionChanged);
             eqPresetList.Clear();
 
             _isInitialized = false;

@@ -138,6 +138,7 @@ namespace ZaldeNix
 
         private void NahimicSettingsManualDeviceIdSelector_Unloaded(object sender, RoutedEventArgs e)
         {
+            PART_NSComboBox.SelectionChanged -= NSManualDeviceIdSelector_SelectionChanged;
         }
         #endregion
 

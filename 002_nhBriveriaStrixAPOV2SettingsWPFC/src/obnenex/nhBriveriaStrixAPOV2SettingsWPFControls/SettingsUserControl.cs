@@ -139,6 +139,7 @@ namespace ZaldeNix
         }
         private void SettingsUserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
             Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
 
             this.SettingsHandler.Initialize();
@@ -181,7 +182,8 @@ namespace ZaldeNix
             var user = d as SettingsUserControl;
 
             ENahimicSettingSource ES = default(ENahimicSettingSource);
-            NahimicSettingsControl.s_NahimicSettings.GetSettingSource(user.NSettingList[0].NSetting, ref ES);
+            if (user.NSettingList != null)
+                NahimicSettingsControl.s_NahimicSettings.GetSettingSource(user.NSettingList[0].NSetting, ref ES);
             if (ES == ENahimicSettingSource.cNSettingSourceDevice && user.SettingsHandler.GetType() != typeof(ZaldeNix.SettingsHandlerExpert))
                 user.SwitchToExpertHandler();
 

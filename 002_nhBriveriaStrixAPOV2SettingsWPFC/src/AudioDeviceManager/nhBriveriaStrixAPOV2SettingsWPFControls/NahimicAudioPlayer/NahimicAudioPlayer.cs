@@ -48,6 +48,9 @@ namespace AudioDeviceManager
         {
             Stop();
             CloseFile();
+            // A new device for the new file: the old one's stopped event, handled later, must not close it
+            playbackDevice?.Dispose();
+            playbackDevice = null;
             EnsureDeviceCreated();
             OpenFile(fileName, forceApplicationName);
         }
@@ -72,6 +75,11 @@ namespace AudioDeviceManager
                 fileStream.Dispose();
                 fileStream = null;
             }
+            if (loopedFileStream != null)
+            {
+                loopedFileStream.Dispose();
+                loopedFileStream = null;
+            }
         }
 
         private void OpenFile(string fileName, string forceApplicationName)
@@ -94,11 +102,16 @@ namespace AudioDeviceManager
                 audioApplicationDataCOM.SetForcedApplicationType(type);
             }
 
-            playbackDevice.Init(new SampleExtensibleToWaveProvider(inputStream));
-
-            if (forceApplicationName != null)
+            try
             {
-                audioApplicationDataCOM.SetNoForcedApplicationType();
+                playbackDevice.Init(new SampleExtensibleToWaveProvider(inputStream));
+            }
+            finally
+            {
+                if (forceApplicationName != null)
+                {
+                    audioApplicationDataCOM.SetNoForcedApplicationType();
+                }
             }
         }
 
@@ -289,10 +302,14 @@ namespace AudioDeviceManager
 
         public void OnPlaybackStopped(object sender, EventArgs e)
         {
-            playbackDevice.PlaybackStopped -= OnPlaybackStopped;
+            ((IWavePlayer)sender).PlaybackStopped -= OnPlaybackStopped;
             Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
                 // use CurrentDispatcher for NAudio's "Dispatcher exception"
+                if (sender != playbackDevice)
+                {
+                    return;
+                }
 
                 try
                 {
@@ -393,6 +410,15 @@ namespace AudioDeviceManager
         {
             this.sourceStream = sourceStream;
             this.EnableLooping = true;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                sourceStream.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         /// <summary>

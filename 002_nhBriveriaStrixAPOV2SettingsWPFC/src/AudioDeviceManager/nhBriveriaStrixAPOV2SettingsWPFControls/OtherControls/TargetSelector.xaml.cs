@@ -33,9 +33,9 @@ namespace ZaldeNix
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            PART_NSTargetComboBox.ItemsSource = _NSTargetList;
             PART_NSTargetComboBox.SelectedItem = NSTarget;
             PART_NSTargetComboBox.SelectionChanged += PART_NSTargetComboBox_SelectionChanged;
-            PART_NSTargetComboBox.ItemsSource = _NSTargetList;
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
@@ -46,6 +46,11 @@ namespace ZaldeNix
 
         private void PART_NSTargetComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Clearing the items leaves no selection
+            if (PART_NSTargetComboBox.SelectedItem == null)
+            {
+                return;
+            }
             NSTarget = (ENahimicSettingDevice)PART_NSTargetComboBox.SelectedItem;
             if (SelectionChanged != null)
             {

@@ -33,7 +33,7 @@ namespace ZaldeNix
 
         void Initialize()
         {
-            if (_isInitialized)
+            if (!_isInitialized)
             {
                 PART_LoadButton.Click += PART_LoadButton_Click;
 
@@ -48,15 +48,25 @@ namespace ZaldeNix
             if (CSVFileDialog.ShowDialog() == true)
             {
                 string filename = CSVFileDialog.FileName;
-                string csvDataString = File.ReadAllText(filename);
-                var splitCSVString = csvDataString.Split(',');
-                float[] floatsInCSV = new float[splitCSVString.Count()];
-                for (int i = 0; i < splitCSVString.Count(); ++i)
+                try
                 {
-                    float.TryParse(splitCSVString[i], NumberStyles.Float, CultureInfo.InvariantCulture, out floatsInCSV[i]);
+                    string csvDataString = File.ReadAllText(filename);
+                    var splitCSVString = csvDataString.Split(',');
+                    float[] floatsInCSV = new float[splitCSVString.Count()];
+                    for (int i = 0; i < splitCSVString.Count(); ++i)
+                    {
+                        if (!float.TryParse(splitCSVString[i], NumberStyles.Float, CultureInfo.InvariantCulture, out floatsInCSV[i]))
+                        {
+                            throw new FormatException("Not a number: " + splitCSVString[i]);
+                        }
+                    }
+                    FltArray fltArr = new FltArray() { afArray = floatsInCSV.ToArray(), nCount = floatsInCSV.Count() };
+                    this.SettingsHandler.NSSetting.SetFltArraySetting(fltArr);
                 }
-                FltArray fltArr = new FltArray() { afArray = floatsInCSV.ToArray(), nCount = floatsInCSV.Count() };
-                this.SettingsHandler.NSSetting.SetFltArraySetting(fltArr);
+                catch (Exception exception)
+                {
+                    MessageBox.Show("Error: " + exception.Message);
+                }
             }
         }
 
