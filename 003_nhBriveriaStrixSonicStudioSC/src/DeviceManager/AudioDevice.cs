@@ -621,6 +621,12 @@ namespace AudioDeviceManager
                 _sessionManager.UnregisterSessionNotification(this);
             }
 
+            if (disposing)
+            {
+                _sessionManager?.Dispose();
+                _mmEnumerator.Dispose();
+            }
+
             _isDisposed = true;
         }
 

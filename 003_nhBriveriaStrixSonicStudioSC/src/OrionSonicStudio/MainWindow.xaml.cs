@@ -1872,6 +1872,7 @@ namespace UISonicStudioSC
             catch
             {
                System.Console.WriteLine("Cannot set the audio format " + nSetFormat);
+               UpdateAudioDeviceData(DataFlow.Render);
             }
 
          }
