@@ -142,6 +142,7 @@ namespace ZaldeNix
             Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
             Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
 
+            this.SettingsHandler.Uninitialize();
             this.SettingsHandler.Initialize();
         }
 

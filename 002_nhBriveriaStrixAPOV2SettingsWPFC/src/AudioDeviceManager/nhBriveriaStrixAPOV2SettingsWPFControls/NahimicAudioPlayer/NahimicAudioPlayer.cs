@@ -36,6 +36,12 @@ namespace AudioDeviceManager
         protected virtual void Dispose(bool bDisposing)
         {
             Stop();
+            if (bDisposing)
+            {
+                playbackDevice?.Dispose();
+                playbackDevice = null;
+                CloseFile();
+            }
         }
 
         /*--<< Load >>-----------------------------*/
