@@ -112,13 +112,13 @@ namespace Tests
             Environment.SetEnvironmentVariable("SONICMAPPER_GAMES_FOLDER", folder);
             try
             {
-                Assert.Empty(ApplicationScannner.Scan(_com, IntPtr.Zero));
+                Assert.Empty(ApplicationScanner.Scan(_com, IntPtr.Zero));
                 Directory.CreateDirectory(Path.Combine(folder, "one"));
                 File.WriteAllText(Path.Combine(folder, "one", "GameOne.exe"), "");
-                Assert.Equal(new[] { "GameOne" }, ApplicationScannner.Scan(_com, IntPtr.Zero));
-                Assert.Empty(ApplicationScannner.Scan(_com, IntPtr.Zero));
+                Assert.Equal(new[] { "GameOne" }, ApplicationScanner.Scan(_com, IntPtr.Zero));
+                Assert.Empty(ApplicationScanner.Scan(_com, IntPtr.Zero));
                 File.WriteAllText(Path.Combine(folder, "GameTwo.exe"), "");
-                Assert.Equal(new[] { "GameTwo" }, ApplicationScannner.Scan(_com, IntPtr.Zero));
+                Assert.Equal(new[] { "GameTwo" }, ApplicationScanner.Scan(_com, IntPtr.Zero));
             }
             finally
             {

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace PellaRen
 {
-    class ApplicationScannner
+    class ApplicationScanner
     {
         /// <summary>
         /// Scan drives for known games

@@ -96,7 +96,7 @@ namespace PellaRen
             _updateSonicMapperDisplayTimer.Tick += new EventHandler (updateSonicMapperDisplayTimer_Tick);
             _updateSonicMapperDisplayTimer.Interval = new TimeSpan (0, 0, 0, 0, 80);
             _updateSonicMapperDisplayTimer.Start ();
-            List<String> appInfoList = ApplicationScannner.Scan(_appProfileCOM, _pGfxClient);
+            List<String> appInfoList = ApplicationScanner.Scan(_appProfileCOM, _pGfxClient);
             AddDemoApplication();
             _bWindowsHasBeenLoaded = true;
             UpdateApplications();
