@@ -6,7 +6,7 @@ namespace ProductInfos
     {
 		public const string g_sAssemblyProduct             =     "nhBriveriaStrix";
 		public const string g_sAssemblyDisplayProductName  =    "BriveriaStrix";
-		public const string g_sAssemblyTechno              =        "Obnenex";
+		public const string g_sAssemblyTechno              =        "Nahimic";
 		public const string g_sAssemblyProductType         =            "APO";
 		public const string g_sAssemblyCompany             = "ObroDorcomputer.Inc";
 		public const string g_sAssemblyWebSite             =       "www.briveria.example";
@@ -15,7 +15,7 @@ namespace ProductInfos
 		public const string g_sAssemblyVersionPatch        =             "22";
 		public const string g_sAssemblyVersion             =          "1.1.22";
 		public const string g_sAssemblyShortVersion        =          "1.1.22";
-		public const string g_sAssemblyTrademark           =        "Obnenex";
+		public const string g_sAssemblyTrademark           =        "Nahimic";
 		public const string g_sAssemblyCopyright           = "Copyright ObroDorcomputer.Inc© 2015-2017";
 		public const string g_sAssemblyFileVersion         =     "1.1.22.65475";
 		public const string g_sAssemblyAppUserModelID      =     "ObroDorcomputer.Inc.nhBriveriaStrix";

@@ -2,7 +2,7 @@ using System.Windows.Interop;
 
 namespace ProductInfos
 {
-    static class ObnenexSettingsAssemblyInfos
+    static class NahimicSettingsAssemblyInfos
     {
 		public const string g_sAssemblyProduct             = "nhBriveriaStrix";
 		public const string g_sAssemblyVersionMajor        =              "1";
