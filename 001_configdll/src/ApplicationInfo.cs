@@ -318,7 +318,7 @@ namespace PellaRen
                 // Set/Get a global setting (which smoothness for signals)
                 // Here, this is done using the NS API
                 INSStore nsStore;
-                ((INSControl)ZaldeNix.NahimicSettingsControl.s_NahimicSettings).OpenStore(out nsStore);
+                ZaldeNix.NahimicSettingsControl.s_NahimicSettings.OpenStore(out nsStore);
                 INSSetting bandSmootheness;
                 nsStore.OpenSetting(ENahimicSetting.kSetting_SonicMapper_Bands_Displacement_Coefficient, out bandSmootheness);
                 bandSmootheness.SetFloatSetting(newBarSmoothnessRaw);

@@ -42,11 +42,9 @@ namespace PellaRen
             ShowInTaskbar = true;
             ShowActivated = true;
             this.Visibility = Visibility.Visible;
-            Application app = Application.Current;
 
             _pGfxClient = SonicMapperDisplay.Init (true);
             System.Windows.Interop.HwndSource S_SonicMapperDisplayImageSource = (System.Windows.Interop.HwndSource)PresentationSource.FromVisual (SonicMapperDisplayImage);
-            System.Windows.Interop.HwndSource S_SonicMapperDisplayBorderSource = (System.Windows.Interop.HwndSource)PresentationSource.FromVisual (SonicMapperDisplayBorder);
             int iWidth = (int)SonicMapperDisplayBorder.ActualWidth;
             int iHeight = (int)SonicMapperDisplayBorder.ActualHeight;
             SonicMapperDisplay.SetTarget (_pGfxClient, S_SonicMapperDisplayImageSource.Handle, (IntPtr)0, iWidth, iHeight);

@@ -110,7 +110,7 @@ namespace PellaRen
             this.IsCapturing = true;
             Thread captureThread = new Thread(new ThreadStart(delegate()
             {
-                int hotKeyValue_ = hotKeyValue, ctrl, _key;
+                int ctrl, _key;
                 Thread.Sleep(200);
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                             new Action(() =>
@@ -121,7 +121,7 @@ namespace PellaRen
                                                        }));
 
 
-                SonicMapperDisplay.CaptureShortcut(context.PtrGfxClient, hotKeyValue_, out ctrl, out _key);
+                SonicMapperDisplay.CaptureShortcut(context.PtrGfxClient, hotKeyValue, out ctrl, out _key);
 
                 this.Dispatcher.Invoke(DispatcherPriority.Normal,
                     new Action(() =>
