@@ -206,13 +206,13 @@ namespace PellaRen
             {
                 float SonicMapperOpacity = 0.0f;
                 _appProfileCOM.GetOpacity(Id, ref SonicMapperOpacity);
-                double sonicMapperTransparency = 100.0 - Scale(SonicMapperOpacity, 0, 1, 0, 100);
+                double sonicMapperTransparency = 100.0 - Scale(SonicMapperOpacity, 0, 1, SonicMapperTransparencyMin, SonicMapperTransparencyMax);
 
                 return sonicMapperTransparency;
             }
             set
             {
-                float newSonicMapperOpacity = (float)(1.0 - Scale(value, 0, 100, 0, 1));
+                float newSonicMapperOpacity = (float)(1.0 - Scale(value, SonicMapperTransparencyMin, SonicMapperTransparencyMax, 0, 1));
 
                 SonicMapperDisplay.SetOpacity(PtrGfxClient, newSonicMapperOpacity);
                 _appProfileCOM.SetOpacity(Id, newSonicMapperOpacity);
@@ -229,13 +229,13 @@ namespace PellaRen
             {
                 float SonicMapperOpacity = 0.0f;
                 _appProfileCOM.GetBarOpacity(Id, ref SonicMapperOpacity);
-                double sonicMapperTransparency = 100.0 - Scale(SonicMapperOpacity, 0, 1, 0, 100);
+                double sonicMapperTransparency = 100.0 - Scale(SonicMapperOpacity, 0, 1, SonicMapperSignalTransparencyMin, SonicMapperSignalTransparencyMax);
 
                 return sonicMapperTransparency;
             }
             set
             {
-                float newSonicMapperOpacity = (float)(1.0 - Scale(value, 0, 100, 0, 1));
+                float newSonicMapperOpacity = (float)(1.0 - Scale(value, SonicMapperSignalTransparencyMin, SonicMapperSignalTransparencyMax, 0, 1));
 
                 SonicMapperDisplay.SetBarOpacity(PtrGfxClient, newSonicMapperOpacity);
                 _appProfileCOM.SetBarOpacity(Id, newSonicMapperOpacity);
@@ -252,13 +252,13 @@ namespace PellaRen
             {
                 float SonicMapperScale = 0.0f;
                 _appProfileCOM.GetSize(Id, ref SonicMapperScale);
-                double sonicMapperSize = Scale(SonicMapperScale, _sonicMapperScaledSizeMin, _sonicMapperScaledSizeMax, 0, 100);
+                double sonicMapperSize = Scale(SonicMapperScale, _sonicMapperScaledSizeMin, _sonicMapperScaledSizeMax, SonicMapperSizeMin, SonicMapperSizeMax);
 
                 return sonicMapperSize;
             }
             set
             {
-                float newSonicMapperScale = (float)Scale(value, 0, 100, _sonicMapperScaledSizeMin, _sonicMapperScaledSizeMax);
+                float newSonicMapperScale = (float)Scale(value, SonicMapperSizeMin, SonicMapperSizeMax, _sonicMapperScaledSizeMin, _sonicMapperScaledSizeMax);
 
                 SonicMapperDisplay.SetSize(PtrGfxClient, newSonicMapperScale);
                 _appProfileCOM.SetSize(Id, newSonicMapperScale);
@@ -304,7 +304,7 @@ namespace PellaRen
                 // Provide an inverse conversion to fit UI:
                 //  from [0.1f, 1.3f] float that is done internaly by SonicMapper as UI adjustment
                 //  to [0.0, 100.0] percentages that is more convenient for GUI
-                double barSmoothness = Scale(barSmoothnessRaw, 0.1f, 1.3f, 0, 100);
+                double barSmoothness = Scale(barSmoothnessRaw, 0.1f, 1.3f, SonicMapperSmoothnessMin, SonicMapperSmoothnessMax);
 
                 return barSmoothness;
             }
@@ -313,7 +313,7 @@ namespace PellaRen
                 // Provide an inverse conversion to fit UI:
                 //  from [0.0, 100.0] percentages that is more convenient for GUI
                 //  to [0.1f, 1.3f] float that is done internaly by SonicMapper as UI adjustment
-                float newBarSmoothnessRaw = (float)Scale(value, 0, 100, 0.1f, 1.3f);
+                float newBarSmoothnessRaw = (float)Scale(value, SonicMapperSmoothnessMin, SonicMapperSmoothnessMax, 0.1f, 1.3f);
 
                 // Set/Get a global setting (which smoothness for signals)
                 // Here, this is done using the NS API
