@@ -12,12 +12,12 @@ namespace PellaRen
         /// <summary>
         /// Folder of app.pref, read once by AppSettings: the machine's shared application data, not one user's
         /// </summary>
-        public static string tempFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SonicRadar");
+        public static string settingsFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SonicRadar");
 
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            Directory.CreateDirectory(tempFolderPath);
+            Directory.CreateDirectory(settingsFolderPath);
             new MainWindow().Show();
         }
     }

@@ -11,7 +11,7 @@ namespace PellaRen
     static class AppSettings
     {
         static string settingsFileName = "app.pref";
-        static string settingsFilePath = App.tempFolderPath + "\\" + settingsFileName;
+        static string settingsFilePath = App.settingsFolderPath + "\\" + settingsFileName;
 
         static object mutex = new object();
 
