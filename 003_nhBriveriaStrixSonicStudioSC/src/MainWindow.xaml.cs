@@ -510,7 +510,7 @@ namespace UISonicStudioSC
             /// Add some toggle button here
             ROGControlOnOff = new NahimicSettingsOnOff();
             ROGControlOnOff.NSetting = ENahimicSetting.kMicRealtimePreview;
-            ROGControlOnOff.Style = (Style)Util.GetResourceStyle("PluginNSOnOffStyle");
+            ROGControlOnOff.Style = Util.GetResourceStyle("PluginNSOnOffStyle");
             ROGControlOnOff.ToolTip = Util.GetResourceString("Title_ROG_Control");
             ROGControlOnOff.HorizontalAlignment = HorizontalAlignment.Center;
             ROGControlOnOff.VerticalAlignment = VerticalAlignment.Center;
@@ -761,7 +761,7 @@ namespace UISonicStudioSC
 
       public bool FilterRenderAudioDevice(AudioDevice audioDevice)
       {
-         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), (int)0);
+         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
          if (audioDevice.isProductDevice(foundPKFORMFACTOR))
          {
             // Strix series filter
@@ -771,7 +771,7 @@ namespace UISonicStudioSC
       }
       public bool FilterCaptureAudioDevice(AudioDevice audioDevice)
       {
-         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), (int)0);
+         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
          if (audioDevice.isProductDevice(foundPKFORMFACTOR))
          {
             // Strix series filter
@@ -781,7 +781,7 @@ namespace UISonicStudioSC
       }
       public bool FilterAudioDevice(AudioDevice audioDevice)
       {
-         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), (int)0);
+         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
          if (audioDevice.isProductDevice(foundPKFORMFACTOR))
          {
             // Strix series filter
@@ -791,7 +791,7 @@ namespace UISonicStudioSC
       }
       public bool FilterAudioDevice(MMDevice mmDevice)
       {
-         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), (int)0);
+         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
          var result = false;
          try
          {
@@ -1442,7 +1442,7 @@ namespace UISonicStudioSC
       {
          Guid profileId = ProfilesSelectorComboBox.ProfileId;
          INSProfile profile;
-         ((INSControl)NahimicSettingsControl.s_NahimicSettings).OpenProfile(profileId, out profile);
+         NahimicSettingsControl.s_NahimicSettings.OpenProfile(profileId, out profile);
          if (profile == null)
             return;
 
@@ -1488,7 +1488,7 @@ namespace UISonicStudioSC
 
          if (dialog.ShowDialog() == true)
          {
-            INSControl nsControl = (INSControl)NahimicSettingsControl.s_NahimicSettings;
+            INSControl nsControl = NahimicSettingsControl.s_NahimicSettings;
             Guid profileId = ProfilesSelectorComboBox.ProfileId;
             bool bProfileImported = false;
 
@@ -1552,7 +1552,7 @@ namespace UISonicStudioSC
 
       private bool IsProfilePresent(string profileName, ref Guid profileId, ref bool canbeDeleted)
       {
-         INSControl nsControl = (INSControl)NahimicSettingsControl.s_NahimicSettings;
+         INSControl nsControl = NahimicSettingsControl.s_NahimicSettings;
          int profileCount = 0;
          nsControl.GetProfileCount(ref profileCount);
 

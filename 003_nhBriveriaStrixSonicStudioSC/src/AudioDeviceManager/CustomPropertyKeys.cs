@@ -10,17 +10,17 @@ namespace AudioDeviceManager
     
         // Key for nahimic form factor override
         public static readonly PropertyKey PKEY_NahimicFormFactor = new PropertyKey(
-            new Guid("BE8DB2AA-0E62-4E79-8279-992034e0308b"), (int)0
+            new Guid("BE8DB2AA-0E62-4E79-8279-992034e0308b"), 0
         );
 
         // Key for device description
         public static readonly PropertyKey PKEY_DeviceDescription = new PropertyKey(
-            new Guid("b3f8fa53-0004-438e-9003-51a46e139bfc"), (int)6
+            new Guid("b3f8fa53-0004-438e-9003-51a46e139bfc"), 6
         );
 
         // Key for hardware id
         public static readonly PropertyKey PKEY_DeviceHardwareId = new PropertyKey(
-            new Guid("b3f8fa53-0004-438e-9003-51a46e139bfc"), (int)2
+            new Guid("b3f8fa53-0004-438e-9003-51a46e139bfc"), 2
         );
     }
 }

@@ -27,7 +27,7 @@ namespace UISonicStudioSC
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            INSControl nsControl = (INSControl)NahimicSettingsControl.s_NahimicSettings;
+            INSControl nsControl = NahimicSettingsControl.s_NahimicSettings;
             INSProfile newProfile;
             nsControl.DuplicateProfile(ProfileId, out newProfile);
             newProfile.SetName(ProfileNameTextBox.Text);
