@@ -1119,12 +1119,11 @@ namespace UISonicStudioSC
                RecordVolumeSlider.MMDeviceID = audioDevice.ID;
                RecordMuteCheckbox.MMDeviceID = audioDevice.ID;
 
-               string speakerPath = audioDevice.ID;
                bool lineInLoopback = false;
                try
                {
                   var audioDeviceMgrCOM = new AudioDeviceManagerCOMClass();
-                  audioDeviceMgrCOM.GetCaptureLoopbackState(speakerPath, out lineInLoopback);
+                  audioDeviceMgrCOM.GetCaptureLoopbackState(audioDevice.ID, out lineInLoopback);
                }
                catch (COMException) { }
 
@@ -1210,11 +1209,10 @@ namespace UISonicStudioSC
          AudioDevice audioDevice = (AudioDevice)CaptureDeviceListBox.SelectedItem;
          if (audioDevice != null)
          {
-            string speakerPath = audioDevice.ID;
             try
             {
                var audioDeviceMgrCOM = new AudioDeviceManagerCOMClass();
-               audioDeviceMgrCOM.SetCaptureLoopbackState(speakerPath, true);
+               audioDeviceMgrCOM.SetCaptureLoopbackState(audioDevice.ID, true);
             }
             catch (COMException) { }
 
@@ -1230,11 +1228,10 @@ namespace UISonicStudioSC
          AudioDevice audioDevice = (AudioDevice)CaptureDeviceListBox.SelectedItem;
          if (audioDevice != null)
          {
-            string speakerPath = audioDevice.ID;
             try
             {
                var audioDeviceMgrCOM = new AudioDeviceManagerCOMClass();
-               audioDeviceMgrCOM.SetCaptureLoopbackState(speakerPath, false);
+               audioDeviceMgrCOM.SetCaptureLoopbackState(audioDevice.ID, false);
             }
             catch (COMException) { }
 

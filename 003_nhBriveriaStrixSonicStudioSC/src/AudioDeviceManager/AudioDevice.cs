@@ -696,8 +696,6 @@ namespace AudioDeviceManager
 
             try
             {
-                AudioDevice otherDevice = (AudioDevice)obj;
-
                 return ( (this.ID == (obj as AudioDevice).ID) );
             }
             catch (Exception)

@@ -292,8 +292,7 @@ namespace AudioDeviceManager
             wfe.nAvgBytesPerSec = wfe.nSamplesPerSec * wfe.nBlockAlign;
 
             wfe.wFormatTag = 0xFFFE;
-            Guid guid = new Guid("00000001-0000-0010-8000-00AA00389B71");
-            wfe.SubFormat = guid;
+            wfe.SubFormat = new Guid("00000001-0000-0010-8000-00AA00389B71");
             return wfe;
         }
     }
