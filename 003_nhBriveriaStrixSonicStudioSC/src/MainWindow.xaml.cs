@@ -2098,7 +2098,7 @@ namespace UISonicStudioSC
             return;
 
          s_bSonicRadarOnOffValue = true;
-         s_SonicRadarOnOffTimer.Change(350, -1);
+         s_SonicRadarOnOffTimer.Change(350, Timeout.Infinite);
       }
 
       private void SonicRadarOnOff_Unchecked(object sender, EventArgs e)
@@ -2107,12 +2107,12 @@ namespace UISonicStudioSC
             return;
 
          s_bSonicRadarOnOffValue = false;
-         s_SonicRadarOnOffTimer.Change(350, -1);
+         s_SonicRadarOnOffTimer.Change(350, Timeout.Infinite);
       }
 
       private void SonicRadarButton_Click(object sender, RoutedEventArgs e)
       {
-         s_SonicRadarOnOffTimer.Change(0, -1);
+         s_SonicRadarOnOffTimer.Change(0, Timeout.Infinite);
 
          Process process = new Process();
          process.StartInfo.FileName = "nhBriveriaStrixUILauncher.exe";
