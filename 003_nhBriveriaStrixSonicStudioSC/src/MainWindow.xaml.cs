@@ -697,12 +697,12 @@ namespace UISonicStudioSC
                      if (deviceSpeakerFilterName[0].Equals('{'))
                      {
                         // eg: {ed1b888b-ac15-4635-8c3c-9094e2e2ac67}\wave_8709086562,{28A4FF4D-3157-48A6-9D24-9C4D16D06452},0000
-                        strCurrOutputDevFilterName = (deviceSpeakerFilterName.Substring(4, deviceSpeakerFilterName.LastIndexOf("\\") + 1 - 4)) + "hpout00wave";
+                        strCurrOutputDevFilterName = (deviceSpeakerFilterName.Substring(4, deviceSpeakerFilterName.LastIndexOf("\\") + 1 - 4)) + ProductInfos.CMediaImpedanceControllerInfos.g_strHp;
                      }
                      else
                      {
                         // eg: wave01pc,{28A4FF4D-3157-48A6-9D24-9C4D16D06452},0000
-                        strCurrOutputDevFilterName = (deviceSpeakerFilterName.Substring(0, deviceSpeakerFilterName.LastIndexOf("\\") + 1)) + "hpout00wave";
+                        strCurrOutputDevFilterName = (deviceSpeakerFilterName.Substring(0, deviceSpeakerFilterName.LastIndexOf("\\") + 1)) + ProductInfos.CMediaImpedanceControllerInfos.g_strHp;
                      }
 
 
@@ -1307,12 +1307,12 @@ namespace UISonicStudioSC
                   if (device.FilterName[0].Equals('{'))
                   {
                      // eg: {ed1b888b-ac15-4635-8c3c-9094e2e2ac67}\wave_8709086562,{28A4FF4D-3157-48A6-9D24-9C4D16D06452},0000
-                     strCurrentOutputDevEndpointTopo = (device.FilterName.Substring(4, device.FilterName.LastIndexOf("\\") + 1 - 4)) + "globaltopo";
+                     strCurrentOutputDevEndpointTopo = (device.FilterName.Substring(4, device.FilterName.LastIndexOf("\\") + 1 - 4)) + ProductInfos.CMediaImpedanceControllerInfos.g_strTopo;
                   }
                   else
                   {
                      // eg: wave01pc,{28A4FF4D-3157-48A6-9D24-9C4D16D06452},0000
-                     strCurrentOutputDevEndpointTopo = (device.FilterName.Substring(0, device.FilterName.LastIndexOf("\\") + 1)) + "globaltopo";
+                     strCurrentOutputDevEndpointTopo = (device.FilterName.Substring(0, device.FilterName.LastIndexOf("\\") + 1)) + ProductInfos.CMediaImpedanceControllerInfos.g_strTopo;
                   }
 
 
