@@ -649,16 +649,16 @@ namespace UISonicStudioSC
                {
                   if (AppInfo.SupportCMediaImpedance())
                   {
-                     Common.CMediaImpedanceController cmedio = new Common.CMediaImpedanceController(audioDevice);
+                     Common.CMediaImpedanceController impedanceController = new Common.CMediaImpedanceController(audioDevice);
                      if (AppInfo.UsePhoebusCMediaImpedance())
                      {
                         // Phoebus CMedia impedance uses 0%, 10% and 20% ...
-                        cmedio.LowImpedanceLevel = 0;
-                        cmedio.MediumImpedanceLevel = 10;
-                        cmedio.HighImpedanceLevel = 20;
+                        impedanceController.LowImpedanceLevel = 0;
+                        impedanceController.MediumImpedanceLevel = 10;
+                        impedanceController.HighImpedanceLevel = 20;
                      }
 
-                     audioDevice.ImpedanceController = cmedio;
+                     audioDevice.ImpedanceController = impedanceController;
                   }
                   RenderDevices.Add(audioDevice);
                }
@@ -761,8 +761,8 @@ namespace UISonicStudioSC
 
       public bool FilterRenderAudioDevice(AudioDevice audioDevice)
       {
-         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
-         if (audioDevice.isProductDevice(foundPKFORMFACTOR))
+         PropertyKey productDeviceKey = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
+         if (audioDevice.isProductDevice(productDeviceKey))
          {
             // Strix series filter
             return true;
@@ -771,8 +771,8 @@ namespace UISonicStudioSC
       }
       public bool FilterCaptureAudioDevice(AudioDevice audioDevice)
       {
-         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
-         if (audioDevice.isProductDevice(foundPKFORMFACTOR))
+         PropertyKey productDeviceKey = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
+         if (audioDevice.isProductDevice(productDeviceKey))
          {
             // Strix series filter
             return true;
@@ -781,8 +781,8 @@ namespace UISonicStudioSC
       }
       public bool FilterAudioDevice(AudioDevice audioDevice)
       {
-         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
-         if (audioDevice.isProductDevice(foundPKFORMFACTOR))
+         PropertyKey productDeviceKey = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
+         if (audioDevice.isProductDevice(productDeviceKey))
          {
             // Strix series filter
             return true;
@@ -791,11 +791,11 @@ namespace UISonicStudioSC
       }
       public bool FilterAudioDevice(MMDevice mmDevice)
       {
-         PropertyKey foundPKFORMFACTOR = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
+         PropertyKey productDeviceKey = new PropertyKey(new Guid("833c3b6E-9227-11e4-b4a9-0800200c9a66"), 0);
          var result = false;
          try
          {
-            var property = mmDevice.Properties[foundPKFORMFACTOR];
+            var property = mmDevice.Properties[productDeviceKey];
             if (property != null)
             {
                result = ((uint)property.Value) == 1;
@@ -1296,9 +1296,9 @@ namespace UISonicStudioSC
       private void SetOutputDevice(EAudioDeviceType audiodevicetype)
       {
          string strCurrentOutputDevEndpointTopo = null;
-         var ign_cmedia = new CMediaDriverAPICOMClass();
+         var cmediaDriver = new CMediaDriverAPICOMClass();
 
-         if (ign_cmedia != null)
+         if (cmediaDriver != null)
          {
             foreach (AudioDevice device in RenderDevices.ToList())
             {
@@ -1327,12 +1327,12 @@ namespace UISonicStudioSC
                   if (device.Type == EAudioDeviceType.Headphones)
                   {
                      // Headphone terminal
-                     ign_cmedia.SetTerminalType(strCurrentOutputDevEndpointTopo, 2);
+                     cmediaDriver.SetTerminalType(strCurrentOutputDevEndpointTopo, 2);
                   }
                   else if (device.Type == EAudioDeviceType.Speakers)
                   {
                      // Speaker terminal
-                     ign_cmedia.SetTerminalType(strCurrentOutputDevEndpointTopo, 1);
+                     cmediaDriver.SetTerminalType(strCurrentOutputDevEndpointTopo, 1);
                   }
                   break;
                }

@@ -657,16 +657,16 @@ namespace AudioDeviceManager
                         if (connectorTo != null)
                         {
                             IPart part = (IPart)connectorTo;
-                            Guid streamVolumeId = typeof(IKsJackDescription).GUID;
+                            Guid jackDescriptionId = typeof(IKsJackDescription).GUID;
 
                             object o = null;
-                            part.Activate(1, ref streamVolumeId, ref o);
-                            IKsJackDescription vol = (IKsJackDescription)o;
+                            part.Activate(1, ref jackDescriptionId, ref o);
+                            IKsJackDescription ksJackDescription = (IKsJackDescription)o;
 
-                            if (vol != null)
+                            if (ksJackDescription != null)
                             {
                                 KSJACK_DESCRIPTION jackDescription = new KSJACK_DESCRIPTION();
-                                vol.GetJackDescription(0, ref jackDescription);
+                                ksJackDescription.GetJackDescription(0, ref jackDescription);
 
                                 return jackDescription.GeoLocation;
                             }
