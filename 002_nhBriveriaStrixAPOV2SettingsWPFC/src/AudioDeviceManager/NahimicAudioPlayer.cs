@@ -157,15 +157,14 @@ namespace AudioDeviceManager
                 sampleChannel = new SampleExtensibleChannel(this.fileStream);
             }
 
-            var inputStream = new NotifyingSampleProvider(sampleChannel);
-            return inputStream;
+            return new NotifyingSampleProvider(sampleChannel);
         }
 
         private static WaveStream OpenWavStream(string fileName)
         {
             WaveStream baseInputStream = new WaveFileReader(fileName);
 
-            if (((baseInputStream.WaveFormat.Encoding != WaveFormatEncoding.Pcm) && ((int)baseInputStream.WaveFormat.Encoding != 0xFFFE))
+            if (((baseInputStream.WaveFormat.Encoding != WaveFormatEncoding.Pcm) && (baseInputStream.WaveFormat.Encoding != WaveFormatEncoding.Extensible))
                 && (baseInputStream.WaveFormat.Encoding != WaveFormatEncoding.IeeeFloat))
             {
                 baseInputStream = WaveFormatConversionStream.CreatePcmStream(baseInputStream);
@@ -346,7 +345,7 @@ namespace AudioDeviceManager
         {
             ISampleProvider observedSampleProvider;
             if ((waveProvider.WaveFormat.Encoding == WaveFormatEncoding.Pcm) ||
-                (((int)waveProvider.WaveFormat.Encoding == 0xFFFE) && (waveProvider.WaveFormat.BitsPerSample != 32))
+                ((waveProvider.WaveFormat.Encoding == WaveFormatEncoding.Extensible) && (waveProvider.WaveFormat.BitsPerSample != 32))
                 )
             {
                 // input is in some PCM format
@@ -368,7 +367,7 @@ namespace AudioDeviceManager
                 }
             }
             else if ((waveProvider.WaveFormat.Encoding == WaveFormatEncoding.IeeeFloat) ||
-                (((int)waveProvider.WaveFormat.Encoding == 0xFFFE) && (waveProvider.WaveFormat.BitsPerSample == 32))
+                ((waveProvider.WaveFormat.Encoding == WaveFormatEncoding.Extensible) && (waveProvider.WaveFormat.BitsPerSample == 32))
                 )
             {
                 observedSampleProvider = new WaveToSampleProvider(waveProvider);
@@ -556,7 +555,7 @@ namespace AudioDeviceManager
         public SampleExtensibleToWaveProvider(ISampleProvider source)
         {
             var sourceWaveFormat = source.WaveFormat;
-            if (sourceWaveFormat.Encoding != WaveFormatEncoding.IeeeFloat && (int)sourceWaveFormat.Encoding != 0xFFFE)
+            if (sourceWaveFormat.Encoding != WaveFormatEncoding.IeeeFloat && sourceWaveFormat.Encoding != WaveFormatEncoding.Extensible)
             {
                 throw new ArgumentException("Must be already floating point");
             }
