@@ -390,7 +390,7 @@ namespace ZaldeNix
                     {
                         _NSDevice.OpenStore(out nsDeviceStore);
                     }
-                    nsStore = (NahimicSettingsControlLib.INSStore)nsDeviceStore;
+                    nsStore = nsDeviceStore;
                     break;
             }
             return nsStore;

@@ -156,7 +156,7 @@ namespace ZaldeNix
                                 float ChannelPeakValue = 0;
                                 try
                                 {
-                                    ChannelPeakValue = (float)ChannelsPeakValues[(int)Channel];
+                                    ChannelPeakValue = ChannelsPeakValues[(int)Channel];
                                 }
                                 catch
                                 {

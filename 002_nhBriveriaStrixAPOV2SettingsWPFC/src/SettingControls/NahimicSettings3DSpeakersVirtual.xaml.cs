@@ -9,7 +9,6 @@ namespace ZaldeNix
     using System.Windows.Media;
     using System.Threading;
     using NahimicSettingsControlExpertLib;
-    using NahimicSettingsControlLib;
 
     /// <summary>
     /// Interaction logic for NahimicSettings3DSpeakersVirtual.xaml
@@ -191,8 +190,7 @@ namespace ZaldeNix
                             NSSetting.GetFloatSetting(out angle);
                         }
                     }
-                    double value = ((double)angle) * Math.PI / 180.0;
-                    s.NSRadAngle = ((double)value);
+                    s.NSRadAngle = ((double)angle) * Math.PI / 180.0;
                     UpdateSpeakerAngle(s);
 
 

@@ -116,7 +116,7 @@ namespace ZaldeNix
                 {
                     if (o.IsNS3DSpkPosSelected(SettingsHandler) == true)
                     {
-                        PART_NahimicSettings3DSpkPosComboBox.SelectedItem = (object)o;
+                        PART_NahimicSettings3DSpkPosComboBox.SelectedItem = o;
                         found = false;
 
                     }

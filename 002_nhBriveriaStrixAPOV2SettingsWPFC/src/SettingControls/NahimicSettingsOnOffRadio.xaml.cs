@@ -35,8 +35,7 @@ namespace ZaldeNix
                 SetValue(StateProperty, value);
                 if (OnStateChanged != null)
                 {
-                    System.Windows.RoutedEventArgs e = new System.Windows.RoutedEventArgs();
-                    OnStateChanged(PART_NSRadio, e);
+                    OnStateChanged(PART_NSRadio, new System.Windows.RoutedEventArgs());
                 }
                 NotifyPropertyChanged("State");
             }

@@ -136,8 +136,8 @@ namespace ZaldeNix
             if (ValueStep > 0)
 			{
 				PART_Slider.IsSnapToTickEnabled = true;
-				PART_Slider.TickFrequency = (double)ValueStep;
-                PART_Slider.SmallChange = (double)ValueStep;
+				PART_Slider.TickFrequency = ValueStep;
+                PART_Slider.SmallChange = ValueStep;
 			}
             float step;
             float min;

@@ -84,7 +84,7 @@ namespace ZaldeNix
         public void UpdateVumeter(object sender, EventArgs e)
         {
             float energy = 0.0f;
-            NahimicSettingsControlLib.INSControl v = (NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings;
+            NahimicSettingsControlLib.INSControl v = NahimicSettingsControl.s_NahimicSettings;
 
             v.GetVUMeterEnergy(NSetting, NSTarget, ref energy);
             SettingsValue = energy;
@@ -120,7 +120,7 @@ namespace ZaldeNix
                     vumeterTimer.Start();
 
                     // Enable Vumeter native implementation
-                    NahimicSettingsControlLib.INSControl v = (NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings;
+                    NahimicSettingsControlLib.INSControl v = NahimicSettingsControl.s_NahimicSettings;
                     INSStore store;
                     v.OpenStore(out store);
 
@@ -148,7 +148,7 @@ namespace ZaldeNix
                     vumeterTimer.Stop();
 
                     // Disable Vumeter native implementation
-                    NahimicSettingsControlLib.INSControl v = (NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings;
+                    NahimicSettingsControlLib.INSControl v = NahimicSettingsControl.s_NahimicSettings;
                     v.OpenStore(out store);
 
                     refShvumeter = null;
@@ -161,7 +161,7 @@ namespace ZaldeNix
         protected override void OnShutdown()
         {
             INSStore store;
-            NahimicSettingsControlLib.INSControl v = (NahimicSettingsControlLib.INSControl)NahimicSettingsControl.s_NahimicSettings;
+            NahimicSettingsControlLib.INSControl v = NahimicSettingsControl.s_NahimicSettings;
             v.OpenStore( out store );
 
             INSSetting refShvumeter = null;
