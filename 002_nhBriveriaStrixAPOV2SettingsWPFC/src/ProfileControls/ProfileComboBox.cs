@@ -73,7 +73,7 @@ namespace ZaldeNix
             INSNotificationClient notificationClient = this;
             NahimicSettingsControl.s_NahimicSettings.RegisterNotificationClient(ref notificationClient);
 
-            LoadApplocation();
+            LoadApplication();
             LoadProfiles();
         }
 
@@ -148,7 +148,7 @@ namespace ZaldeNix
             _bUpdateUI = false;
         }
 
-        private void LoadApplocation()
+        private void LoadApplication()
         {
             NahimicSettingsControlLib.INSApplication insApplication = null;
             NahimicSettingsControl.s_NahimicSettings.OpenDefaultApplication(out insApplication);

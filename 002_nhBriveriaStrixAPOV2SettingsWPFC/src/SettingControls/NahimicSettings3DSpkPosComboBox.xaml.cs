@@ -111,18 +111,18 @@ namespace ZaldeNix
 
                 SettingsHandler.IsMuted = true;
 
-                bool found = true;
+                bool notFound = true;
                 foreach (NS3DSpkPos o in ns3DSpkPosList)
                 {
                     if (o.IsNS3DSpkPosSelected(SettingsHandler) == true)
                     {
                         PART_NahimicSettings3DSpkPosComboBox.SelectedItem = o;
-                        found = false;
+                        notFound = false;
 
                     }
                 }
 
-                if (found == true)
+                if (notFound == true)
                 {
                     PART_NahimicSettings3DSpkPosComboBox.SelectedItem = null;
                 }

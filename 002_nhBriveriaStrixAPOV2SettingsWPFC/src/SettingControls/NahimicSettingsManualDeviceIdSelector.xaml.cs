@@ -97,7 +97,7 @@ namespace ZaldeNix
                 NahimicSettingsControlLib.INSStore Store;
                 NahimicSettingsControl.s_NahimicSettings.OpenStore(out Store);
 
-                // Read "Switch Manual Device Id on distportionProcessId". Setting is read-only to ask API about IsAdmin process.
+                // Read "Switch Manual Device Id on DistributionProcessId". Setting is read-only to ask API about IsAdmin process.
 
                 NahimicSettingsControlLib.INSSetting ManualDeviceId;
                 Store.OpenSetting(NahimicSettingsControlLib.ENahimicSetting.ENS_GET_MANUAL_DEVICE_ID_ON_DISTRIBUTION_PROCESS_ID, out ManualDeviceId);

@@ -16,13 +16,13 @@ namespace ZaldeNix
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            var partCheckBox = this.GetTemplateChild("PART_Label") as Label;
-            if (partCheckBox != null)
+            var partLabel = this.GetTemplateChild("PART_Label") as Label;
+            if (partLabel != null)
             {
-                this.PART_Label = partCheckBox;
+                this.PART_Label = partLabel;
             }
 
-            partCheckBox = null;
+            partLabel = null;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
