@@ -28,7 +28,6 @@ namespace ZaldeNix
 
         private static object CoerceSettingSource(DependencyObject d, object value)
         {
-            StoreSettingsPanel obj = (StoreSettingsPanel)d;
             return value;
         }
 

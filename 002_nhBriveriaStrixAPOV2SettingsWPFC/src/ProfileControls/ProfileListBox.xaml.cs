@@ -90,12 +90,10 @@ namespace ZaldeNix
 
         private static void OnApplicationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ProfileListBox obj = (ProfileListBox)d;
         }
 
         private static void OnProfileNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ProfileListBox obj = (ProfileListBox)d;
         }
 
 
@@ -202,7 +200,6 @@ namespace ZaldeNix
 
         private void PART_ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var lb = (ListBox)sender;
             var _selected = e.AddedItems;
             for (var i = 0; i < _selected.Count; ++i)
             {
